@@ -3,8 +3,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 using RobotStudio.API.Internal;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using ValleTia.GUISupport;
 using System.Configuration;
 

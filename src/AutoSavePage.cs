@@ -1,5 +1,5 @@
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;

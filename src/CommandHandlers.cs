@@ -1,8 +1,8 @@
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Controllers;
-using ABB.Robotics.RobotStudio.Diagnostics;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.UI.Controls;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Controllers;
+using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.UI.Controls;
 using ValleTia.FileCommands;
 using ValleTia.GUISupport;
 using ValleTia.OnlineManagement;
@@ -755,7 +755,7 @@ namespace RobotStudio
           }
           catch (Exception exception)
           {
-            ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
+            DRAVEVIO.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
           }
           break;
         case "DeveloperCenter":
@@ -766,7 +766,7 @@ namespace RobotStudio
           }
           catch (Exception exception)
           {
-            ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
+            DRAVEVIO.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
           }
           break;
         case "ContentSharingSite":
@@ -777,7 +777,7 @@ namespace RobotStudio
           }
           catch (Exception exception)
           {
-            ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
+            DRAVEVIO.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
           }
           break;
         case "OnlineTutorials":
@@ -788,7 +788,7 @@ namespace RobotStudio
           }
           catch (Exception exception)
           {
-            ABB.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
+            DRAVEVIO.Robotics.RobotStudio.Diagnostics.ApplicationLogger.LogException(exception, false);
           }
           break;
         case "ManageLicenses":

@@ -1,7 +1,7 @@
 using System;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Project;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using static DRAVEVIO.Robotics.RobotStudio.Project;
 
 namespace RobotStudio
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using ValleTia.GUISupport;
 using StudioAppFramework = ValleTia.StudioAppFramework.StudioAppFrameworkHost;
 

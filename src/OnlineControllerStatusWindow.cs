@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 
 
 namespace RobotStudio

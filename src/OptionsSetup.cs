@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Project;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using static DRAVEVIO.Robotics.RobotStudio.Project;
 
 namespace RobotStudio {
 	/// <summary>

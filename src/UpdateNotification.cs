@@ -1,4 +1,4 @@
-using ABB.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio;
 using ValleTia.GUISupport;
 using Microsoft.WindowsAPICodePack.Dialogs;
 
@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Xml.Linq;
 
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 
 using RobotStudio.API.Internal;
 

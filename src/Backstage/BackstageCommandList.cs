@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace RobotStudio.Backstage
 {
-  using ABB.Robotics.RobotStudio.Environment;
+  using DRAVEVIO.Robotics.RobotStudio.Environment;
   using RobotStudio.API.Internal;
   using ValleTia.EnvironmentAPI;
   using ValleTia.StudioAppFramework;
@@ -511,7 +511,7 @@ namespace RobotStudio.Backstage
 
       // The right-hand border is a vertical line that fades in over the top tenth and out over the
       // bottom tenth of the control.
-      if (_style != BackstageCommandListStyle.DividingLine)
+      if (_style != BackstageCommandListStyle.Separator)
       {
         int xPos = w - 1;
 

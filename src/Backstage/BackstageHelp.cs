@@ -14,7 +14,7 @@ using ValleTia.GUISupport;
 using ValleTia.StudioAppFramework;
 using ValleTia.Support;
 using RobotStudio.API.Internal;
-using RobotStudio.API.Internal.WebHelper;
+using static RobotStudio.API.Internal.WebHelper;
 using System.Xml.Serialization;
 using System.Threading;
 using RobotStudio.ExtensionManagement;

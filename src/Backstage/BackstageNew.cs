@@ -4,16 +4,16 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using ValleTia.EnvironmentAPI;
 using ValleTia.FileCommands;
 using ValleTia.GUISupport;
 using ValleTia.OnlineManagement;
 using RobotStudio.API.Internal;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
 using System.Threading.Tasks;
-using ABB.Robotics.RobotStudio.Diagnostics;
+using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
 using API_Environment = ValleTia.EnvironmentAPI.Environment;
 
 namespace RobotStudio.Backstage

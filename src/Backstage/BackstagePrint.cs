@@ -1,8 +1,8 @@
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Diagnostics;
-using ABB.Robotics.RobotStudio.Documents;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
+using DRAVEVIO.Robotics.RobotStudio.Documents;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;
 using System;
 using System.Drawing;

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using ValleTia.GUISupport;
 using ValleTia.OnlineManagement;
 using RobotStudio.API.Internal;
-using ABB.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio;
 
 namespace RobotStudio.Backstage
 {
@@ -18,7 +18,7 @@ namespace RobotStudio.Backstage
     class BackstageProjectInfo : BackstageBase
     {
         private ProjectInfoControl _projInfoCtrl;
-        private ABB.Robotics.RobotStudio.Project _activeProject;
+        private DRAVEVIO.Robotics.RobotStudio.Project _activeProject;
         private ListView _listRelated;
         private BackstageHeader _leftHeader;
 
@@ -61,7 +61,7 @@ namespace RobotStudio.Backstage
             // Runs once before subscribing so the page reflects whatever project is already active
             // when it is built.
             Project_ActiveProjectChanged(null, EventArgs.Empty);
-            ABB.Robotics.RobotStudio.Project.ActiveProjectChanged += Project_ActiveProjectChanged;
+            DRAVEVIO.Robotics.RobotStudio.Project.ActiveProjectChanged += Project_ActiveProjectChanged;
         }
 
         private void _projInfoCtrl_InfoChanged(object sender, EventArgs e)
@@ -98,7 +98,7 @@ namespace RobotStudio.Backstage
             _projInfoCtrl.Clear();
             _listRelated.Items.Clear();
             _leftHeader.Text = MainResource.Information;
-            _activeProject = ABB.Robotics.RobotStudio.Project.ActiveProject;
+            _activeProject = DRAVEVIO.Robotics.RobotStudio.Project.ActiveProject;
 
             if (_activeProject == null)
             {
@@ -170,7 +170,7 @@ namespace RobotStudio.Backstage
 
         private void UpdatePreview()
         {
-            var gctrl = ABB.Robotics.RobotStudio.Stations.Forms.GraphicControl.ActiveGraphicControl;
+            var gctrl = DRAVEVIO.Robotics.RobotStudio.Stations.Forms.GraphicControl.ActiveGraphicControl;
             // Only takes a screenshot when the active view shows this project, so another
             // document's view never becomes its preview.
             if (gctrl != null && gctrl.RootObject == _activeProject)
@@ -184,7 +184,7 @@ namespace RobotStudio.Backstage
             _listRelated.Items.Clear();
 
             // Only stations have related items; any other project type leaves the list empty.
-            var station = _activeProject as ABB.Robotics.RobotStudio.Stations.Station;
+            var station = _activeProject as DRAVEVIO.Robotics.RobotStudio.Stations.Station;
             if (station != null)
             {
                 foreach (var ctrl in station.Irc5Controllers)
@@ -192,17 +192,17 @@ namespace RobotStudio.Backstage
                     _listRelated.Items.Add(new ListViewItem(new string[] { ctrl.Name, ctrl.SystemPath }, _listRelated.Groups["System"]));
                 }
 
-                var libs = new List<ABB.Robotics.RobotStudio.Stations.GraphicComponentLibrary>();
-                var geoLinkedParts = new List<ABB.Robotics.RobotStudio.Stations.Part>();
+                var libs = new List<DRAVEVIO.Robotics.RobotStudio.Stations.GraphicComponentLibrary>();
+                var geoLinkedParts = new List<DRAVEVIO.Robotics.RobotStudio.Stations.Part>();
 
-                foreach (var gobj in station.GetAllObjects().Where((po) => po is ABB.Robotics.RobotStudio.Stations.GraphicComponent)
-                    .Select(c => (ABB.Robotics.RobotStudio.Stations.GraphicComponent)c))
+                foreach (var gobj in station.GetAllObjects().Where((po) => po is DRAVEVIO.Robotics.RobotStudio.Stations.GraphicComponent)
+                    .Select(c => (DRAVEVIO.Robotics.RobotStudio.Stations.GraphicComponent)c))
                 {
                     if (gobj.Library != null)
                     {
                         libs.Add(gobj.Library);
                     }
-                    var part = gobj as ABB.Robotics.RobotStudio.Stations.Part;
+                    var part = gobj as DRAVEVIO.Robotics.RobotStudio.Stations.Part;
                     if (part != null && !string.IsNullOrEmpty(part.Source))
                     {
                         geoLinkedParts.Add(part);
@@ -228,7 +228,7 @@ namespace RobotStudio.Backstage
                 {
                     // Only visible reference documents are listed; other document types are
                     // skipped.
-                    if (doc.Type == ABB.Robotics.RobotStudio.ProjectDocumentType.Reference && doc.UIVisible)
+                    if (doc.Type == DRAVEVIO.Robotics.RobotStudio.ProjectDocumentType.Reference && doc.UIVisible)
                     {
                         _listRelated.Items.Add(new ListViewItem(new string[] { System.IO.Path.GetFileName(doc.Url), System.IO.Path.GetDirectoryName(doc.Url) },
                             _listRelated.Groups["DocRef"]));

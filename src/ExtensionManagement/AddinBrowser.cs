@@ -1,8 +1,8 @@
-using ABB.Robotics.RobotStudio.UI;
+using DRAVEVIO.Robotics.RobotStudio.UI;
 using System;
 using System.Windows.Forms;
 using RobotStudio.API.Internal.ExtensionManagement;
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using ValleTia.GUISupport;
 
 namespace RobotStudio.ExtensionManagement

@@ -1,5 +1,5 @@
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.UI;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.UI;
 using ValleTia.GUISupport;
 using RobotStudio.API.Internal;
 using RobotStudio.API.Internal.ExtensionManagement;

@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using System.IO;
 using System.Reflection;
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Stations;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Stations;
 using System.Windows;
 using System.Windows.Markup;
 using System.Xml.Linq;
 using System.Linq;
 using System.Xml;
 using System.Diagnostics;
-using ABB.Robotics.RobotStudio.Documents;
+using DRAVEVIO.Robotics.RobotStudio.Documents;
 using RobotStudio.API.Internal;
 using RobotStudio.API.Internal.ExtensionManagement;
 using RobotStudio.API.Exceptions;
 using RobotStudio.API.Internal.Online;
-using ABB.Robotics.RobotStudio.Diagnostics;
+using DRAVEVIO.Robotics.RobotStudio.Diagnostics;
 using RobotStudio.API.Persistence;
 using ValleTia.GUISupport;
 using System.Threading;
@@ -45,7 +45,7 @@ namespace RobotStudio.ExtensionManagement
             cmdBtn.ExecuteCommand += deactivatePowerPac_ExecuteCommand;
 
             UIEnvironment.Exited += new EventHandler(UIEnvironment_Exited);
-            ABB.Robotics.RobotStudio.HostedAddInBase.InternalDeactivated += HostedAddInBase_InternalDeactivated;
+            DRAVEVIO.Robotics.RobotStudio.HostedAddInBase.InternalDeactivated += HostedAddInBase_InternalDeactivated;
         }
 
         static Addin m_activePowerPac;
@@ -679,7 +679,7 @@ namespace RobotStudio.ExtensionManagement
                 xmlNode = doc.SelectSingleNode("/ns:RobotStudioAddIn/ns:DocumentProviders/ns:Path", nsManager);
                 addin.DocumentProviderPath = ParsePath(xmlNode == null ? string.Empty : xmlNode.InnerText.Trim());
 
-                if (addin.AddInType != AddInType.Addin)
+                if (addin.AddInType != AddInType.Internal)
                 {
                     UsageLogger.Log("AddinAdded", addin.DisplayName, addin.AddInType.ToString());
                 }
@@ -917,7 +917,7 @@ namespace RobotStudio.ExtensionManagement
                 addin.DisplayVersion = fvi.FileVersion;
                 addin.Description = fvi.FileDescription;
 
-                if(addin.AddInType != AddInType.Addin)
+                if(addin.AddInType != AddInType.Internal)
                 {
                     UsageLogger.Log("AddinAdded", addin.DisplayName, addin.AddInType.ToString());
                 }

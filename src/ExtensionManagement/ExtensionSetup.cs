@@ -1,7 +1,7 @@
-using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Selection;
-using ABB.Robotics.RobotStudio.UI;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+using static DRAVEVIO.Robotics.RobotStudio.Selection;
+using DRAVEVIO.Robotics.RobotStudio.UI;
 using ValleTia.GUISupport;
 using RobotStudio.ExtensionManagement;
 using System;

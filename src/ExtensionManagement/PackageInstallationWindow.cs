@@ -1,4 +1,4 @@
-using ABB.Robotics.RobotStudio.Environment;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
 using System.Windows.Forms.Integration;
 using System.Windows.Forms;
 

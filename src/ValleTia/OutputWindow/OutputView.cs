@@ -14,6 +14,7 @@ using ValleTia.StudioAppFramework;
 
 using RobotStudio.API.Internal;
 using MainResource = RobotStudio.MainResource;
+using Images = RobotStudio.Images;
 
 namespace ValleTia.OutputWindow
 {

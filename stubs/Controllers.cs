@@ -1,0 +1,157 @@
+// Stand-ins for the host's controller services (DRAVEVIO.Robotics.RobotStudio.Controllers,
+// RobotStudio.UI.Controller.Commands, RobotStudio.Services.RobApi): the list of recent
+// controllers, kept in the options; no controller communication takes place.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using DRAVEVIO.Robotics.RobotStudio;
+using DRAVEVIO.Robotics.RobotStudio.Environment;
+
+namespace DRAVEVIO.Robotics.RobotStudio.Controllers
+{
+	public enum RecentControllerAvailability { Yes, YesLegacy, No }
+
+	public class RecentControllerInfo
+	{
+		public Guid SystemId { get; set; }
+		public string SystemName { get; set; }
+		public string ControllerName { get; set; }
+		public IPAddress IPAddress { get; set; }
+		public RecentControllerAvailability Availability { get; set; }
+		public bool LowBandwidthConnection { get; set; }
+	}
+
+	/// <summary>The controllers connected to lately, most recent first, stored in the options.</summary>
+	public class RecentControllerCollection : IEnumerable<RecentControllerInfo>
+	{
+		public event EventHandler RecentControllersChanged;
+
+		List<RecentControllerInfo> Read()
+		{
+			var xml = Options.GetValue("RobotStudio", "Controller.Recent") as string;
+			if (string.IsNullOrEmpty(xml))
+				return new List<RecentControllerInfo>();
+			return XElement.Parse(xml).Elements("Controller").Select(e => new RecentControllerInfo
+			{
+				SystemId = Guid.Parse((string)e.Attribute("id")),
+				SystemName = (string)e.Attribute("system"),
+				ControllerName = (string)e.Attribute("name"),
+				IPAddress = IPAddress.Parse((string)e.Attribute("address")),
+				Availability = RecentControllerAvailability.No,
+			}).ToList();
+		}
+
+		public void Remove(Guid systemId)
+		{
+			var list = Read();
+			list.RemoveAll(c => c.SystemId == systemId);
+			Options.SetValue("RobotStudio", "Controller.Recent", new XElement("RecentControllers", list.Select(c =>
+				new XElement("Controller", new XAttribute("id", c.SystemId), new XAttribute("system", c.SystemName ?? ""),
+					new XAttribute("name", c.ControllerName ?? ""), new XAttribute("address", c.IPAddress)))).ToString());
+			RecentControllersChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		public IEnumerator<RecentControllerInfo> GetEnumerator() { return Read().GetEnumerator(); }
+		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+	}
+
+	public static class ControllerManager
+	{
+		public static readonly RecentControllerCollection RecentControllers = new RecentControllerCollection();
+
+		/// <summary>Opens a RAPID module, system module or configuration file in a text editor window.</summary>
+		public static bool ShowControllerUserInterface(string file)
+		{
+			switch (Path.GetExtension(file).ToLowerInvariant())
+			{
+				case ".mod":
+				case ".sys":
+				case ".cfg":
+					ValleTia.OnlineManagement.FileTextEditorWindow.Open(file);
+					return true;
+				default:
+					return false;
+			}
+		}
+	}
+}
+
+namespace RobotStudio.UI.Controller.Commands
+{
+	using DRAVEVIO.Robotics.RobotStudio.Controllers;
+
+	public static class ConnectController
+	{
+		/// <summary>No controller communication: the attempt is reported as failed in the output window.</summary>
+		public static Task TryConnect(Guid systemId, RecentControllerInfo info, bool silent = false, object credentials = null, object options = null)
+		{
+			Logger.AddMessage(new LogMessage("Could not connect to controller " + (info?.ControllerName ?? systemId.ToString()) + " (" + info?.IPAddress + ").", "Controller", LogMessageSeverity.Warning));
+			return Task.FromResult(0);
+		}
+
+		public static void FillRecentControllersMenu(DisplayCommandGroupEventArgs e)
+		{
+			foreach (var info in ControllerManager.RecentControllers)
+				e.AddItem(info.SystemName + " (" + info.ControllerName + ")", info);
+		}
+	}
+
+	/// <summary>The command that resets a controller's user authorization: no controller is connected.</summary>
+	public class UASReset
+	{
+		public void Register(string id)
+		{
+			var button = CommandBarButton.FromID(id);
+			if (button != null)
+				button.Implementation = () => Logger.AddMessage(new LogMessage(button.Caption + ": no controller is connected.", "Controller", LogMessageSeverity.Warning));
+		}
+	}
+}
+
+namespace RobotStudio.Services.RobApi
+{
+	public enum RobCtrlType { RealController, VirtualController }
+
+	public class RobControllerInfo
+	{
+		public Guid SystemId { get; set; }
+		public RobCtrlType Type { get; set; }
+		public string VCSystemPath { get; set; }
+	}
+
+	public static class RobApiSettings
+	{
+		public static bool TraceRobComCtrlServer { get; set; }
+	}
+
+	/// <summary>No network scan: no controller is ever found.</summary>
+	public static class RobNetscan
+	{
+		public static Task<IEnumerable<RobControllerInfo>> GetAllControllersAsync(bool includeVirtual)
+		{
+			return Task.FromResult(Enumerable.Empty<RobControllerInfo>());
+		}
+	}
+
+	public static class RobVcFactory
+	{
+		/// <summary>Stops a virtual controller: its process is stopped by the caller.</summary>
+		public static Task StopVC(Guid systemId, bool force)
+		{
+			return Task.FromResult(0);
+		}
+	}
+}
+
+namespace RobotStudio.Services.RobApi.Desktop
+{
+	public static class RobPlatformDesktopInit
+	{
+		public static void Initialize() { }
+	}
+}
