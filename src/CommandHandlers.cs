@@ -246,7 +246,7 @@ namespace RobotStudio
         var lb = control as ListBox;
         var lv = control as ListView;
 
-        var wpfFocusedControl = Keyboard.FocusedElement;
+        var wpfFocusedControl = Program.IsWpfAvailable ? GetWpfFocusedElement() : null;
 
         if (tb != null)
         {
@@ -375,81 +375,8 @@ namespace RobotStudio
         var ptr = GetFocus();
         
         
-        var wpfFocusedControl = Keyboard.FocusedElement;
-
-        var wpfTextBoxBase = wpfFocusedControl as System.Windows.Controls.Primitives.TextBoxBase;
-        var wpfControl = wpfFocusedControl as System.Windows.Controls.Control;
-        if (wpfTextBoxBase != null)
-        {
-          // The command is cancelled only for the edit ids handled here; the default case clears
-          // the cancel again so other Edit commands keep running.
-          e.Cancel = true;
-          switch (e.Control.Id)
-          {
-            case "EditUndo":
-              wpfTextBoxBase.Undo();
-              break;
-            case "EditRedo":
-              wpfTextBoxBase.Redo();
-              break;
-            case "EditCut":
-              wpfTextBoxBase.Cut();
-              break;
-            case "EditCopy":
-              wpfTextBoxBase.Copy();
-              break;
-            case "EditPaste":
-              wpfTextBoxBase.Paste();
-              break;
-            case "EditDelete":
-              // Delete is simulated as a key press, because TextBoxBase has no delete method.
-              var keyEventArgs = new System.Windows.Input.KeyEventArgs(Keyboard.PrimaryDevice, Keyboard.PrimaryDevice.ActiveSource, 0, Key.Delete);
-              keyEventArgs.RoutedEvent = Keyboard.KeyDownEvent;
-              wpfTextBoxBase.RaiseEvent(keyEventArgs);
-              break;
-            default:
-              e.Cancel = false;
-              break;
-          }
-        }
-        else if (wpfControl != null && (!(wpfControl is System.Windows.Controls.DataGridCell)))
-        {
-          RoutedUICommand routedUICommand = null;
-          switch (e.Control.Id)
-          {
-            case "EditUndo":
-              routedUICommand = ApplicationCommands.Undo;
-              break;
-            case "EditRedo":
-              routedUICommand = ApplicationCommands.Redo;
-              break;
-            case "EditCut":
-              routedUICommand = ApplicationCommands.Cut;
-              break;
-            case "EditCopy":
-              routedUICommand = ApplicationCommands.Copy;
-              break;
-            case "EditPaste":
-              routedUICommand = ApplicationCommands.Paste;
-              break;
-            case "EditDelete":
-              routedUICommand = ApplicationCommands.Delete;
-              break;
-          }
-          if (routedUICommand != null)
-          {
-            // The routed command is replayed through its first key gesture. If that key event is
-            // not handled, the ribbon command is not cancelled.
-            var keyGesture = routedUICommand.InputGestures.OfType<KeyGesture>().FirstOrDefault();
-            if (keyGesture != null)
-            {
-              System.Windows.Input.KeyEventArgs keyDownEventArgs = new System.Windows.Input.KeyEventArgs(Keyboard.PrimaryDevice, Keyboard.PrimaryDevice.ActiveSource, 0, keyGesture.Key);
-              keyDownEventArgs.RoutedEvent = Keyboard.KeyDownEvent;
-              wpfControl.RaiseEvent(keyDownEventArgs);
-              e.Cancel = keyDownEventArgs.Handled;
-            }
-          }
-        }
+        if (Program.IsWpfAvailable)
+          ExecuteInWpfFocus(e);
         var control = Control.FromHandle(ptr);
         var tb = control as System.Windows.Forms.TextBoxBase;
         var lb = control as ListBox;
@@ -570,6 +497,95 @@ namespace RobotStudio
           Project.UndoContext.BeginUndoStep(caption);
         }
       }
+    }
+
+    /// <summary>
+    /// Edit commands on the focused WPF element; skipped where WPF can't be loaded.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static void ExecuteInWpfFocus(ExecutingCommandEventArgs e)
+    {
+        var wpfFocusedControl = Keyboard.FocusedElement;
+
+        var wpfTextBoxBase = wpfFocusedControl as System.Windows.Controls.Primitives.TextBoxBase;
+        var wpfControl = wpfFocusedControl as System.Windows.Controls.Control;
+        if (wpfTextBoxBase != null)
+        {
+          // The command is cancelled only for the edit ids handled here; the default case clears
+          // the cancel again so other Edit commands keep running.
+          e.Cancel = true;
+          switch (e.Control.Id)
+          {
+            case "EditUndo":
+              wpfTextBoxBase.Undo();
+              break;
+            case "EditRedo":
+              wpfTextBoxBase.Redo();
+              break;
+            case "EditCut":
+              wpfTextBoxBase.Cut();
+              break;
+            case "EditCopy":
+              wpfTextBoxBase.Copy();
+              break;
+            case "EditPaste":
+              wpfTextBoxBase.Paste();
+              break;
+            case "EditDelete":
+              // Delete is simulated as a key press, because TextBoxBase has no delete method.
+              var keyEventArgs = new System.Windows.Input.KeyEventArgs(Keyboard.PrimaryDevice, Keyboard.PrimaryDevice.ActiveSource, 0, Key.Delete);
+              keyEventArgs.RoutedEvent = Keyboard.KeyDownEvent;
+              wpfTextBoxBase.RaiseEvent(keyEventArgs);
+              break;
+            default:
+              e.Cancel = false;
+              break;
+          }
+        }
+        else if (wpfControl != null && (!(wpfControl is System.Windows.Controls.DataGridCell)))
+        {
+          RoutedUICommand routedUICommand = null;
+          switch (e.Control.Id)
+          {
+            case "EditUndo":
+              routedUICommand = ApplicationCommands.Undo;
+              break;
+            case "EditRedo":
+              routedUICommand = ApplicationCommands.Redo;
+              break;
+            case "EditCut":
+              routedUICommand = ApplicationCommands.Cut;
+              break;
+            case "EditCopy":
+              routedUICommand = ApplicationCommands.Copy;
+              break;
+            case "EditPaste":
+              routedUICommand = ApplicationCommands.Paste;
+              break;
+            case "EditDelete":
+              routedUICommand = ApplicationCommands.Delete;
+              break;
+          }
+          if (routedUICommand != null)
+          {
+            // The routed command is replayed through its first key gesture. If that key event is
+            // not handled, the ribbon command is not cancelled.
+            var keyGesture = routedUICommand.InputGestures.OfType<KeyGesture>().FirstOrDefault();
+            if (keyGesture != null)
+            {
+              System.Windows.Input.KeyEventArgs keyDownEventArgs = new System.Windows.Input.KeyEventArgs(Keyboard.PrimaryDevice, Keyboard.PrimaryDevice.ActiveSource, 0, keyGesture.Key);
+              keyDownEventArgs.RoutedEvent = Keyboard.KeyDownEvent;
+              wpfControl.RaiseEvent(keyDownEventArgs);
+              e.Cancel = keyDownEventArgs.Handled;
+            }
+          }
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static object GetWpfFocusedElement()
+    {
+      return Keyboard.FocusedElement;
     }
 
     /// <summary>

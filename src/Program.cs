@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -82,8 +83,8 @@ namespace RobotStudio
 
 			// WPF setup: FrameworkElement.Language default uses XmlLanguage and for that we need the culture.
 			// Overriding it at application level here suffices for RobotStudio
-			System.Windows.FrameworkElement.LanguageProperty.OverrideMetadata(typeof(System.Windows.FrameworkElement),
-				new System.Windows.FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
+			if (IsWpfAvailable)
+				SetWpfLanguage();
 
 			// Requests for RobotStudio.Services.RobApi of any version are redirected to the
 			// version matching this executable.
@@ -202,7 +203,8 @@ namespace RobotStudio
 			{
 				// Opt-in through app.config. Only a case-insensitive "true" switches WPF to
 				// software rendering.
-				System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
+				if (IsWpfAvailable)
+					SetWpfSoftwareRendering();
 			}
 
 			// Initialization is done when we reach this point...
@@ -247,7 +249,8 @@ namespace RobotStudio
 
 			string oldVersion = Options.GetValue("RobotStudio", "CurrentVersion") as string;
 			string newVersion = GetAssembly().GetName().Version.ToString();
-			FeatureLevel? oldFeatureLevel = (FeatureLevel?)Options.GetValue("RobotStudio", "CurrentFeatureLevel");
+			// The level is stored as an int; Mono unboxes a boxed int only to int? (not to FeatureLevel?).
+			FeatureLevel? oldFeatureLevel = (FeatureLevel?)(int?)Options.GetValue("RobotStudio", "CurrentFeatureLevel");
 			Options.SetValue("RobotStudio", "CurrentVersion", newVersion);
 			Options.SetValue("RobotStudio", "CurrentFeatureLevel", (int)AppConfiguration.FeatureLevel);
 			// A first run has no stored version, so it always copies. If no feature level was
@@ -279,11 +282,8 @@ namespace RobotStudio
 
 			// A WPF Application object is needed for WPF content in the WinForms host.
 			// OnExplicitShutdown stops it from ending the process when WPF windows close.
-			if(System.Windows.Application.Current == null)
-			{
-				System.Windows.Application app = new System.Windows.Application();
-				app.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
-			}
+			if (IsWpfAvailable)
+				CreateWpfApplication();
 
 			ProcessDebugListener.Start();
 			StudioAppFrameworkHost.Run();
@@ -313,6 +313,52 @@ namespace RobotStudio
 			catch(Exception e)
 			{
 				ApplicationLogger.LogException(e, false);
+			}
+		}
+
+		/// <summary>
+		/// True where WPF and its Windows Forms integration load; under Mono they do not, and the
+		/// statements that name their types are skipped.
+		/// </summary>
+		internal static bool IsWpfAvailable
+		{
+			get { return _isWpfAvailable.Value; }
+		}
+
+		private static readonly Lazy<bool> _isWpfAvailable = new Lazy<bool>(() =>
+		{
+			try
+			{
+				Assembly.Load("PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
+				Assembly.Load("WindowsFormsIntegration, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35");
+				return true;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+		});
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void SetWpfLanguage()
+		{
+			System.Windows.FrameworkElement.LanguageProperty.OverrideMetadata(typeof(System.Windows.FrameworkElement),
+				new System.Windows.FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void SetWpfSoftwareRendering()
+		{
+			System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void CreateWpfApplication()
+		{
+			if(System.Windows.Application.Current == null)
+			{
+				System.Windows.Application app = new System.Windows.Application();
+				app.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
 			}
 		}
 
@@ -368,15 +414,16 @@ namespace RobotStudio
 		}
 
 		/// <summary>
-		/// Any RobotStudio process without a main window counts as orphaned. Failures to kill one,
+		/// Any other RobotStudio process without a main window counts as orphaned. Failures to kill one,
 		/// such as denied access or a process that already exited, are ignored.
 		/// </summary>
 		private static void KillOrphanedRobotStudioProcess()
 		{
 			Process[] processes = Process.GetProcessesByName("RobotStudio");
+			int currentId = Process.GetCurrentProcess().Id;
 			foreach(Process p in processes)
 			{
-				if(p.MainWindowHandle == IntPtr.Zero)
+				if(p.Id != currentId && p.MainWindowHandle == IntPtr.Zero)
 				{
 					try { p.Kill(); }
 					catch { }
@@ -949,15 +996,21 @@ namespace RobotStudio
 				// Replace the Addin browser with a real one
 				//
 				Window window = UIEnvironment.Windows["AddInBrowser"];
-				if (window != null)
+				if (window != null && IsWpfAvailable)
 				{
-					window.Control = new RobotStudio.ExtensionManagement.AddinBrowser();
+					ShowAddinBrowser(window);
 				}
 			}
 
 			// We need to check if the user is activating the file browser. 
 			// If he did start reading the fnct.cnfg file, otherwise stop it.
 			InitFileBrowser();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void ShowAddinBrowser(Window window)
+		{
+			window.Control = new RobotStudio.ExtensionManagement.AddinBrowser();
 		}
 
 		/// <summary>

@@ -149,7 +149,7 @@ namespace RobotStudio.Backstage
     }
 
     bool _initialized;
-    System.Windows.Forms.Integration.ElementHost _wpfHost;
+    Control _wpfHost;
 
     /// <summary>
     /// Builds the controls only on the first activation; every activation then forces a fresh
@@ -207,11 +207,48 @@ namespace RobotStudio.Backstage
           UpdatePictureBoxSize();
         };
 
-        _wpfHost = new System.Windows.Forms.Integration.ElementHost();
-        var docViewer = new System.Windows.Controls.DocumentViewer();
-        _wpfHost.Child = docViewer;
+        // The WPF document viewer exists only where WPF can be loaded; elsewhere an empty,
+        // hidden control keeps its place.
+        _wpfHost = Program.IsWpfAvailable ? CreateWpfHost() : new Control();
         _wpfHost.Visible = false;
         _previewPanel.Controls.Add(_wpfHost);
+
+        var toolBar = CreateToolbar();
+        _rightPane.Controls.Add(toolBar);
+
+        UpdatePictureBoxSize();
+
+        // Idle polling picks up a change of the printable window while the page is open.
+        UIEnvironment.Idle += UIEnvironment_Idle;
+      }
+      _updatePreview = true;
+      UpdatePrintWindow();
+    }
+
+    /// <summary>
+    /// Shows a WPF window's document in the viewer; such a window exists only where WPF loads.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    bool ShowWpfDocument(IWpfPrintableWindow wpfWindow)
+    {
+          bool printed = false;
+          var docViewer = (System.Windows.Controls.DocumentViewer)((System.Windows.Forms.Integration.ElementHost)_wpfHost).Child;
+          // Page size given in WPF device-independent units.
+          var doc = wpfWindow.GetPrintDocument(793.76, 1122.56);
+          if (doc != null)
+          {
+            printed = true;
+            docViewer.Document = doc;
+          }
+          return printed;
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    Control CreateWpfHost()
+    {
+        var wpfHost = new System.Windows.Forms.Integration.ElementHost();
+        var docViewer = new System.Windows.Controls.DocumentViewer();
+        wpfHost.Child = docViewer;
 
         // The template must be applied before its parts can be looked up by name.
         docViewer.ApplyTemplate();
@@ -225,17 +262,7 @@ namespace RobotStudio.Backstage
             findToolBarHost.Visibility = System.Windows.Visibility.Collapsed;
           }
         }
-
-        var toolBar = CreateToolbar();
-        _rightPane.Controls.Add(toolBar);
-
-        UpdatePictureBoxSize();
-
-        // Idle polling picks up a change of the printable window while the page is open.
-        UIEnvironment.Idle += UIEnvironment_Idle;
-      }
-      _updatePreview = true;
-      UpdatePrintWindow();
+        return wpfHost;
     }
 
     private void UIEnvironment_Idle(object sender, EventArgs e)
@@ -265,14 +292,7 @@ namespace RobotStudio.Backstage
         {
           _previewBox.Visible = false;
           _wpfHost.Visible = true;
-          var docViewer = (System.Windows.Controls.DocumentViewer)_wpfHost.Child;
-          // Page size given in WPF device-independent units.
-          var doc = wpfWindow.GetPrintDocument(793.76, 1122.56);
-          if (doc != null)
-          {
-            printed = true;
-            docViewer.Document = doc;
-          }
+          printed = ShowWpfDocument(wpfWindow);
         }
         else if (printableWindow != null)
         {

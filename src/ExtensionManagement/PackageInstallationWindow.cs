@@ -1,6 +1,7 @@
 using DRAVEVIO.Robotics.RobotStudio.Environment;
 using System.Windows.Forms.Integration;
 using System.Windows.Forms;
+using System.Runtime.CompilerServices;
 
 namespace RobotStudio.ExtensionManagement
 {
@@ -17,6 +18,14 @@ namespace RobotStudio.ExtensionManagement
             // Only the AddIns tab stays visible while this window is active.
             SetTabVisibility("AddIns", true);
 
+            // The package catalogue is a WPF control; it is left out where WPF can't be loaded.
+            if (Program.IsWpfAvailable)
+                CreateControl();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CreateControl()
+        {
             this.Control = new ElementHost() { Child = new PackageInstallationControl() };
         }
     }

@@ -16,7 +16,7 @@ namespace ValleTia.GUISupport
 
 	public static class AppConfiguration
 	{
-		static readonly Version _version = Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0);
+		static Version ProgramVersion { get { return Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0); } }
 
 		/// <summary>Unlicensed programs run at Basic; only a test's own call sets another level.</summary>
 		public static FeatureLevel FeatureLevel { get; internal set; } = FeatureLevel.Basic;
@@ -25,9 +25,9 @@ namespace ValleTia.GUISupport
 
 		public static string ApplicationName { get { return Assembly.GetEntryAssembly()?.GetName().Name ?? "Studio"; } }
 
-		public static string FullVersion { get { return _version.ToString(); } }
-		public static string FriendlyVersion { get { return _version.ToString(2); } }
-		public static string ServicePack { get { return _version.Build > 0 ? "SP" + _version.Build : ""; } }
+		public static string FullVersion { get { return ProgramVersion.ToString(); } }
+		public static string FriendlyVersion { get { return ProgramVersion.ToString(2); } }
+		public static string ServicePack { get { return ProgramVersion.Build > 0 ? "SP" + ProgramVersion.Build : ""; } }
 
 		public static string BinDirectory { get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); } }
 		public static string Bin32Directory { get { return BinDirectory; } }

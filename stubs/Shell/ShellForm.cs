@@ -182,7 +182,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 				foreach (var group in tab.Groups)
 				{
 					var box = new GroupBox { Text = group.Caption, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, MinimumSize = new Size(60, 66) };
-					var strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Dock = DockStyle.Fill, AutoSize = true, CanOverflow = false };
+					var strip = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, Dock = DockStyle.None, Location = new Point(4, 18), AutoSize = true, CanOverflow = false };
 					box.Controls.Add(strip);
 					groups.Controls.Add(box);
 					var g = group;

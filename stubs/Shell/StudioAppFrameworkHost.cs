@@ -66,9 +66,11 @@ namespace ValleTia.StudioAppFramework
 			_mainForm.Show();
 		}
 
+		/// <summary>Runs the main form until it closes, then saves the options.</summary>
 		public static void Run()
 		{
 			Application.Run(_mainForm);
+			DRAVEVIO.Robotics.RobotStudio.Options.Save();
 		}
 
 		/// <summary>Writes the user's quick-access toolbar.</summary>

@@ -240,16 +240,14 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		public void Refresh()
 		{
 			var tab = UIEnvironment.ActiveRibbonTab;
-			var shown = _windows.Where(w => w.Visible && w.ShownOn(tab)).Select(w => w.Page).ToList();
-			foreach (TabPage page in Tabs.TabPages.Cast<TabPage>().Except(shown).ToList())
-				Tabs.TabPages.Remove(page);
-			for (int i = 0; i < shown.Count; i++)
+			var shown = _windows.Where(w => w.Visible && w.ShownOn(tab)).Select(w => w.Page).ToArray();
+			if (!shown.SequenceEqual(Tabs.TabPages.Cast<TabPage>()))
 			{
-				if (i >= Tabs.TabPages.Count || Tabs.TabPages[i] != shown[i])
-				{
-					Tabs.TabPages.Remove(shown[i]);
-					Tabs.TabPages.Insert(i, shown[i]);
-				}
+				var selected = Tabs.SelectedTab;
+				Tabs.TabPages.Clear();
+				Tabs.TabPages.AddRange(shown);
+				if (selected != null && shown.Contains(selected))
+					Tabs.SelectedTab = selected;
 			}
 			Changed?.Invoke(this, EventArgs.Empty);
 		}

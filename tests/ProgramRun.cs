@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RobotStudio.Tests
+{
+	/// <summary>
+	/// Starts the program as a user does, Program.Main in an application domain of its own (its
+	/// state is static), with its data in a given folder. A script runs on the program's idle
+	/// events: it closes the activation wizard when one opens; once the main window shows, it calls
+	/// the test's step method (static bool Step(int idleCount)) on each idle until that returns
+	/// true, then closes the main window. Results go back as the domain's data.
+	/// </summary>
+	public static class ProgramRun
+	{
+		static string BinDirectory { get { return Path.GetDirectoryName(new Uri(typeof(ProgramRun).Assembly.CodeBase).LocalPath); } }
+
+		public static string NewDataDirectory()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "studio-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		/// <summary>Runs the program; before (static void) and steps (static bool (int)) are methods of the script.</summary>
+		public static AppDomain Run(string dataDir, Type script, string before = null, string steps = null, params string[] args)
+		{
+			Environment.SetEnvironmentVariable("STUDIO_DATA_DIR", dataDir);
+			var domain = AppDomain.CreateDomain("Program", null, new AppDomainSetup
+			{
+				ApplicationBase = BinDirectory,
+				ConfigurationFile = Path.Combine(BinDirectory, "RobotStudio.exe.config"),
+				ShadowCopyFiles = "false",
+			});
+			domain.SetData("script", script.AssemblyQualifiedName);
+			domain.SetData("before", before);
+			domain.SetData("steps", steps);
+			Exception error = null;
+			var thread = new Thread(() =>
+			{
+				try
+				{
+					domain.DoCallBack(Install);
+					domain.ExecuteAssembly(Path.Combine(BinDirectory, "RobotStudio.exe"), args);
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the program did not end");
+			Assert.Null(error);
+			Assert.Null(domain.GetData("error"));
+			return domain;
+		}
+
+		static void Install()
+		{
+			Invoke("before");
+			Application.Idle += OnIdle;
+		}
+
+		static object Invoke(string key, params object[] args)
+		{
+			var name = (string)AppDomain.CurrentDomain.GetData(key);
+			if (name == null)
+				return true;
+			return Type.GetType((string)AppDomain.CurrentDomain.GetData("script")).GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
+		}
+
+		static bool _done;
+		static int _idleCount;
+
+		static void OnIdle(object sender, EventArgs e)
+		{
+			var forms = Application.OpenForms.Cast<Form>().ToList();
+			var wizard = forms.FirstOrDefault(f => f.GetType().Name == "ActivationWizard");
+			if (wizard != null)
+			{
+				AppDomain.CurrentDomain.SetData("wizard", true);
+				wizard.Close();
+				return;
+			}
+			var main = forms.FirstOrDefault(f => f.GetType().Name == "ShellForm");
+			if (_done || main == null || !main.Visible)
+				return;
+			AppDomain.CurrentDomain.SetData("tray", ProgramField("m_notifyIcon") != null);
+			try
+			{
+				_done = (bool)Invoke("steps", _idleCount++);
+			}
+			catch (Exception ex)
+			{
+				AppDomain.CurrentDomain.SetData("error", ex.ToString());
+				_done = true;
+			}
+			if (_done)
+				main.Close();
+		}
+
+		/// <summary>A static field of the program's Program class.</summary>
+		public static object ProgramField(string name)
+		{
+			var program = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "RobotStudio").GetType("RobotStudio.Program");
+			return program.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		}
+	}
+}
