@@ -17,22 +17,10 @@ namespace DRAVEVIO.Robotics.RobotStudio
 
 		protected virtual bool OnDeactivate() { return true; }
 
-		public bool IsActive { get; private set; }
-
 		/// <summary>Activates the add-in; false when it refused.</summary>
-		public bool InternalActivate()
-		{
-			IsActive = OnActivate();
-			return IsActive;
-		}
+		public bool InternalActivate() { return OnActivate(); }
 
-		public bool InternalDeactivate()
-		{
-			if (!OnDeactivate())
-				return false;
-			IsActive = false;
-			return true;
-		}
+		public bool InternalDeactivate() { return OnDeactivate(); }
 
 		public virtual bool CanActivate(out string reason) { reason = null; return true; }
 

@@ -30,7 +30,6 @@ namespace DRAVEVIO.Robotics.RobotStudio
 
 	public class LogMessageRemovedEventArgs : EventArgs
 	{
-		public LogMessageRemovedEventArgs(LogMessage message) { Message = message; }
 		public LogMessage Message { get; private set; }
 	}
 
@@ -93,7 +92,8 @@ namespace DRAVEVIO.Robotics.RobotStudio
 		public static readonly Dictionary<string, string> CategoryCaptions = new Dictionary<string, string>();
 
 		public static event LogMessageAddedEventHandler LogMessageAdded;
-		public static event LogMessageRemovedEventHandler LogMessageRemoved;
+		/// <summary>Messages are only ever cleared all at once here, never removed one by one.</summary>
+		public static event LogMessageRemovedEventHandler LogMessageRemoved { add { } remove { } }
 		public static event LogMessageActivatedEventHandler MessageActivated;
 
 		internal static bool HasActivationHandlers { get { return MessageActivated != null; } }

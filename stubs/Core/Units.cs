@@ -7,14 +7,12 @@ namespace DRAVEVIO.Robotics.RobotStudio
 {
 	public class MeasuringUnit
 	{
-		internal MeasuringUnit(string key, string symbol, double factor) { Key = key; Symbol = symbol; Factor = factor; }
+		internal MeasuringUnit(string key, string symbol) { Key = key; Symbol = symbol; }
 
 		/// <summary>The key the options store, e.g. "Unit.millimeter".</summary>
 		public string Key { get; private set; }
 		public string Symbol { get; private set; }
 
-		/// <summary>How many of the quantity's base units (SI) one of this unit is.</summary>
-		public double Factor { get; private set; }
 		public int DisplayDecimals { get; set; }
 		public int EditDecimals { get; set; }
 		public override string ToString() { return Symbol; }
@@ -22,21 +20,21 @@ namespace DRAVEVIO.Robotics.RobotStudio
 
 	public class Quantity
 	{
-		public static readonly Quantity None = new Quantity("None", U("none", "", 1));
-		public static readonly Quantity Length = new Quantity("Length", U("millimeter", "mm", 0.001), U("meter", "m", 1), U("inch", "in", 0.0254));
-		public static readonly Quantity Angle = new Quantity("Angle", U("degrees", "deg", System.Math.PI / 180), U("radians", "rad", 1));
-		public static readonly Quantity Time = new Quantity("Time", U("second", "s", 1), U("millisecond", "ms", 0.001));
-		public static readonly Quantity Area = new Quantity("Area", U("millimeter2", "mm²", 1e-6), U("meter2", "m²", 1));
-		public static readonly Quantity Volume = new Quantity("Volume", U("millimeter3", "mm³", 1e-9), U("meter3", "m³", 1));
-		public static readonly Quantity Velocity = new Quantity("Velocity", U("millimeterPerSecond", "mm/s", 0.001), U("meterPerSecond", "m/s", 1));
-		public static readonly Quantity AngularVelocity = new Quantity("AngularVelocity", U("degreePerSecond", "deg/s", System.Math.PI / 180), U("radianPerSecond", "rad/s", 1));
-		public static readonly Quantity Acceleration = new Quantity("Acceleration", U("millimeterPerSecond2", "mm/s²", 0.001), U("meterPerSecond2", "m/s²", 1));
-		public static readonly Quantity AngularAcceleration = new Quantity("AngularAcceleration", U("degreePerSecond2", "deg/s²", System.Math.PI / 180), U("radianPerSecond2", "rad/s²", 1));
-		public static readonly Quantity Inertia = new Quantity("Inertia", U("kgmeter2", "kg·m²", 1));
-		public static readonly Quantity Power = new Quantity("Power", U("watt", "W", 1), U("kilowatt", "kW", 1000));
-		public static readonly Quantity Quaternion = new Quantity("Quaternion", U("QuarternionRotation", "", 1));
+		public static readonly Quantity None = new Quantity("None", U("none", ""));
+		public static readonly Quantity Length = new Quantity("Length", U("millimeter", "mm"), U("meter", "m"), U("inch", "in"));
+		public static readonly Quantity Angle = new Quantity("Angle", U("degrees", "deg"), U("radians", "rad"));
+		public static readonly Quantity Time = new Quantity("Time", U("second", "s"), U("millisecond", "ms"));
+		public static readonly Quantity Area = new Quantity("Area", U("millimeter2", "mm²"), U("meter2", "m²"));
+		public static readonly Quantity Volume = new Quantity("Volume", U("millimeter3", "mm³"), U("meter3", "m³"));
+		public static readonly Quantity Velocity = new Quantity("Velocity", U("millimeterPerSecond", "mm/s"), U("meterPerSecond", "m/s"));
+		public static readonly Quantity AngularVelocity = new Quantity("AngularVelocity", U("degreePerSecond", "deg/s"), U("radianPerSecond", "rad/s"));
+		public static readonly Quantity Acceleration = new Quantity("Acceleration", U("millimeterPerSecond2", "mm/s²"), U("meterPerSecond2", "m/s²"));
+		public static readonly Quantity AngularAcceleration = new Quantity("AngularAcceleration", U("degreePerSecond2", "deg/s²"), U("radianPerSecond2", "rad/s²"));
+		public static readonly Quantity Inertia = new Quantity("Inertia", U("kgmeter2", "kg·m²"));
+		public static readonly Quantity Power = new Quantity("Power", U("watt", "W"), U("kilowatt", "kW"));
+		public static readonly Quantity Quaternion = new Quantity("Quaternion", U("QuarternionRotation", ""));
 
-		static MeasuringUnit U(string name, string symbol, double factor) { return new MeasuringUnit("Unit." + name, symbol, factor); }
+		static MeasuringUnit U(string name, string symbol) { return new MeasuringUnit("Unit." + name, symbol); }
 
 		Quantity(string name, params MeasuringUnit[] units)
 		{

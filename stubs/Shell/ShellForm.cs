@@ -24,8 +24,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		internal static IEnumerable<ToolStripItem> CreateItems(CommandBarControl control, bool inMenu)
 		{
 			var items = CreateItemsOf(control, inMenu).ToList();
-			if (items.Count == 1)
-				control.CaptionChanged += (s, e) => items[0].Text = control.ToString();
+			if (items.Count == 1 && !inMenu)
+			{
+				EventHandler update = (s, e) => items[0].Text = control.ToString();
+				control.CaptionChanged += update;
+				items[0].Disposed += (s, e) => control.CaptionChanged -= update;
+			}
 			return items;
 		}
 
@@ -357,8 +361,11 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		{
 			ShellMenus.Shown.RemoveAll(kv => kv.Key.IsDisposed || kv.Key.Owner == null);
 			foreach (var kv in ShellMenus.Shown.ToList())
+			{
+				kv.Key.Owner.ShowItemToolTips = UIEnvironment.ShowScreenTips;
 				if (kv.Key.Owner.Visible)
 					ShellMenus.Refresh(kv.Key, kv.Value);
+			}
 			foreach (Button button in _backstageMenu.Controls.OfType<Button>().Where(b => b.Tag is CommandBarCustomControl))
 				button.Enabled = ((CommandBarCustomControl)button.Tag).Enabled;
 			UIEnvironment.Windows.DocumentGroup.Tabs.Multiline = UIEnvironment.GroupDocumentWindows;
@@ -430,8 +437,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			int index = _pages.FindIndex(p => p.Id == pageId);
 			_list.SelectedIndex = _pages.Count == 0 ? -1 : Math.Max(index, 0);
 		}
-
-		internal IEnumerable<IOptionsPage> Pages { get { return _pages; } }
 
 		void ShowPage()
 		{

@@ -277,7 +277,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		/// <summary>Docks the window on the given side of the group that holds another window.</summary>
 		public void AddDocked(ToolWindow window, DockStyle dock, ToolWindow relativeTo)
 		{
-			var group = new WindowGroup(dock) { };
+			var group = new WindowGroup(dock);
 			Groups.Insert(Groups.IndexOf(relativeTo.Group) + 1, group);
 			GroupAdded?.Invoke(relativeTo.Group, group);
 			Insert(window, group);
