@@ -381,14 +381,30 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 	/// <summary>Raises the command pipeline for a control, as a click in the shell does.</summary>
 	public static class EventDispatcher
 	{
-		/// <summary>Works out Enabled and Checked: default, the button's handlers, then the global handlers.</summary>
+		/// <summary>
+		/// Works out Enabled and Checked: the default, the button's handlers, then the global
+		/// handlers; a failing handler is logged once and leaves the state as it found it.
+		/// </summary>
 		internal static void UpdateState(CommandBarButton button, out bool enabled, out bool isChecked)
 		{
 			var e = new UpdateCommandUIEventArgs(button.Id, button.DefaultEnabled || button.HasHandlers);
-			button.RaiseUpdate(e);
-			UIEnvironment.RaiseUpdateCommandUI(button, e);
+			Guard(() => { button.RaiseUpdate(e); return null; });
+			Guard(() => { UIEnvironment.RaiseUpdateCommandUI(button, e); return null; });
 			enabled = e.Enabled;
 			isChecked = e.Checked;
+		}
+
+		internal static string Guard(Func<string> action)
+		{
+			try
+			{
+				return action();
+			}
+			catch (Exception ex)
+			{
+				ValleTia.StudioAppFramework.StudioAppFrameworkHost.OnExceptionOnce?.Invoke(ex, false);
+				return null;
+			}
 		}
 
 		public static void RaiseUpdateUI(CommandBarButton button, out bool enabled, out bool visible)

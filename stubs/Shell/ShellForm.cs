@@ -85,36 +85,21 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		{
 			string reason = null;
 			if (!enabled)
-				reason = Guard(() => EventDispatcher.GetDisabledReason(button));
+				reason = EventDispatcher.Guard(() => EventDispatcher.GetDisabledReason(button));
 			return string.Join("\n", new[] { button.HelpText ?? button.ToString(), reason }.Where(t => !string.IsNullOrEmpty(t)));
 		}
 
 		internal static void Refresh(ToolStripItem item, CommandBarButton button)
 		{
-			var e = new UpdateCommandUIEventArgs(button.Id, button.DefaultEnabled || button.HasHandlers);
-			Guard(() => { button.RaiseUpdate(e); return null; });
-			Guard(() => { UIEnvironment.RaiseUpdateCommandUI(button, e); return null; });
-			item.Enabled = e.Enabled;
+			bool enabled, isChecked;
+			EventDispatcher.UpdateState(button, out enabled, out isChecked);
+			item.Enabled = enabled;
 			var check = item as ToolStripButton;
 			if (check != null)
-				check.Checked = e.Checked;
+				check.Checked = isChecked;
 			var menuItem = item as ToolStripMenuItem;
 			if (menuItem != null)
-				menuItem.Checked = e.Checked;
-		}
-
-		/// <summary>A failing handler is logged once and does not stop the shell.</summary>
-		static string Guard(Func<string> action)
-		{
-			try
-			{
-				return action();
-			}
-			catch (Exception ex)
-			{
-				ValleTia.StudioAppFramework.StudioAppFrameworkHost.OnExceptionOnce?.Invoke(ex, false);
-				return null;
-			}
+				menuItem.Checked = isChecked;
 		}
 	}
 
