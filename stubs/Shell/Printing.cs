@@ -84,8 +84,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			CommandBar.Controls.Changed += (s, e) =>
 			{
 				Items.Clear();
-				foreach (var c in CommandBar.Controls)
-					Items.AddRange(ShellMenus.CreateItems(c, false).ToArray());
+				ShellMenus.Fill(Items, CommandBar.Controls, false);
 			};
 		}
 

@@ -15,10 +15,10 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		/// <summary>Buttons on screen, whose state is refreshed while the program is idle.</summary>
 		internal static readonly List<KeyValuePair<ToolStripItem, CommandBarButton>> Shown = new List<KeyValuePair<ToolStripItem, CommandBarButton>>();
 
-		internal static void Fill(ToolStripItemCollection items, IEnumerable<CommandBarControl> controls)
+		internal static void Fill(ToolStripItemCollection items, IEnumerable<CommandBarControl> controls, bool inMenu = true)
 		{
 			foreach (var control in controls.Where(c => c.Visible))
-				items.AddRange(CreateItems(control, true).ToArray());
+				items.AddRange(CreateItems(control, inMenu).ToArray());
 		}
 
 		internal static IEnumerable<ToolStripItem> CreateItems(CommandBarControl control, bool inMenu)
@@ -178,8 +178,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 					Action fill = () =>
 					{
 						strip.Items.Clear();
-						foreach (var c in g.Controls.Where(c => c.Visible))
-							strip.Items.AddRange(ShellMenus.CreateItems(c, false).ToArray());
+						ShellMenus.Fill(strip.Items, g.Controls, false);
 					};
 					g.Controls.Changed += (s, e) => fill();
 					fill();
@@ -220,8 +219,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		{
 			while (_quickAccess.Items.Count > 1)
 				_quickAccess.Items.RemoveAt(1);
-			foreach (var c in UIEnvironment.QuickAccessToolBar.Controls)
-				_quickAccess.Items.AddRange(ShellMenus.CreateItems(c, false).ToArray());
+			ShellMenus.Fill(_quickAccess.Items, UIEnvironment.QuickAccessToolBar.Controls, false);
 			var customize = new ToolStripDropDownButton("\u25be") { ToolTipText = "Customize Quick Access Toolbar" };
 			customize.DropDownItems.Add(new ToolStripSeparator());
 			customize.DropDownOpening += (s, e) =>
