@@ -67,6 +67,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Controllers
 		/// <summary>Opens a RAPID module, system module or configuration file in a text editor window.</summary>
 		public static bool ShowControllerUserInterface(string file)
 		{
+			if (!File.Exists(file))
+				return false;
 			switch (Path.GetExtension(file).ToLowerInvariant())
 			{
 				case ".mod":
