@@ -7,10 +7,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using DRAVEVIO.Robotics.RobotStudio;
 using DRAVEVIO.Robotics.RobotStudio.Environment;
+using ValleTia.GUISupport;
 
 namespace DRAVEVIO.Robotics.RobotStudio.Controllers
 {
@@ -131,21 +134,36 @@ namespace RobotStudio.Services.RobApi
 		public static bool TraceRobComCtrlServer { get; set; }
 	}
 
-	/// <summary>No network scan: no controller is ever found.</summary>
+	/// <summary>
+	/// No network scan: the controllers found are the local virtual controllers, the systems in
+	/// the Systems folder of the data folder (one folder each, its id made from its name).
+	/// </summary>
 	public static class RobNetscan
 	{
 		public static Task<IEnumerable<RobControllerInfo>> GetAllControllersAsync(bool includeVirtual)
 		{
-			return Task.FromResult(Enumerable.Empty<RobControllerInfo>());
+			var dir = Path.Combine(AppConfiguration.LocalAppDataDirectory, "Systems");
+			var systems = includeVirtual && Directory.Exists(dir) ? Directory.GetDirectories(dir) : new string[0];
+			using (var md5 = MD5.Create())
+				return Task.FromResult<IEnumerable<RobControllerInfo>>(systems.Select(d => new RobControllerInfo
+				{
+					SystemId = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(Path.GetFileName(d)))),
+					Type = RobCtrlType.VirtualController,
+					VCSystemPath = d,
+				}).ToList());
 		}
 	}
 
 	public static class RobVcFactory
 	{
-		/// <summary>Stops a virtual controller: its process is stopped by the caller.</summary>
-		public static Task StopVC(Guid systemId, bool force)
+		/// <summary>Stops a local virtual controller: its system is marked stopped (a Stopped file in its folder); its process is ended by the caller.</summary>
+		public static async Task StopVC(Guid systemId, bool force)
 		{
-			return Task.FromResult(0);
+			foreach (var system in (await RobNetscan.GetAllControllersAsync(true)).Where(c => c.SystemId == systemId))
+			{
+				File.WriteAllText(Path.Combine(system.VCSystemPath, "Stopped"), DateTime.Now.ToString("o"));
+				Logger.AddMessage(new LogMessage("Virtual controller " + Path.GetFileName(system.VCSystemPath) + " stopped.", "Controller"));
+			}
 		}
 	}
 }

@@ -28,6 +28,9 @@ namespace RobotStudio.Tests
 			return dir;
 		}
 
+		/// <summary>A configuration file for the next run only, in place of the program's own.</summary>
+		public static string NextConfigurationFile;
+
 		/// <summary>Runs the program; before (static void) and steps (static bool (int)) are methods of the script.</summary>
 		public static AppDomain Run(string dataDir, Type script, string before = null, string steps = null, params string[] args)
 		{
@@ -35,9 +38,10 @@ namespace RobotStudio.Tests
 			var domain = AppDomain.CreateDomain("Program", null, new AppDomainSetup
 			{
 				ApplicationBase = BinDirectory,
-				ConfigurationFile = Path.Combine(BinDirectory, "RobotStudio.exe.config"),
+				ConfigurationFile = NextConfigurationFile ?? Path.Combine(BinDirectory, "RobotStudio.exe.config"),
 				ShadowCopyFiles = "false",
 			});
+			NextConfigurationFile = null;
 			domain.SetData("script", script.AssemblyQualifiedName);
 			domain.SetData("before", before);
 			domain.SetData("steps", steps);
