@@ -1,5 +1,5 @@
 // Stand-in for the host's output-window logger (DRAVEVIO.Robotics.RobotStudio.Logger and its
-// messages): an in-memory list of messages per category; events are raised on the caller's thread.
+// messages): an in-memory list of messages per category; events are raised on the UI thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,8 +103,15 @@ namespace DRAVEVIO.Robotics.RobotStudio
 			AddMessage(new LogMessage(text));
 		}
 
+		/// <summary>A message from another thread is added on the UI thread, once the main window runs.</summary>
 		public static void AddMessage(LogMessage message)
 		{
+			var form = ValleTia.StudioAppFramework.StudioAppFrameworkHost.MainForm;
+			if (form != null && form.IsHandleCreated && form.InvokeRequired)
+			{
+				form.BeginInvoke(new Action(() => AddMessage(message)));
+				return;
+			}
 			_messages.Add(message);
 			LogMessageAdded?.Invoke(null, new LogMessageAddedEventArgs(message, false));
 		}
