@@ -20,9 +20,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		protected Window(object id)
 		{
 			Id = id;
-			Menu = new CommandBar();
 			DefaultTabVisibility = true;
 			Page = new TabPage { Tag = this };
+			// The window's menu shows as a tool strip at its top once it holds controls.
+			var menuBar = new ToolBarControl { Dock = DockStyle.Top, Visible = false };
+			Menu = menuBar.CommandBar;
+			Menu.Controls.Changed += (s, e) => menuBar.Visible = menuBar.Items.Count > 0;
+			Page.Controls.Add(menuBar);
 		}
 
 		public static event EventHandler ActiveWindowChanged;
