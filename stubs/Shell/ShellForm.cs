@@ -132,6 +132,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			_quickAccess.Items.Add(backstageButton);
 
 			var statusStrip = new StatusStrip();
+			statusStrip.MinimumSize = new Size(0, 22);
 			statusStrip.Items.Add(_status);
 
 			_backstage.Controls.Add(_backstagePage);
