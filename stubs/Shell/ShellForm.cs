@@ -154,7 +154,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			UIEnvironment.ApplicationMenu.Controls.Changed += (s, e) => BuildBackstageMenu();
 			UIEnvironment.QuickAccessToolBar.Controls.Changed += (s, e) => BuildQuickAccess();
 			UIEnvironment.StatusBar.TextChanged += (s, e) => _status.Text = UIEnvironment.StatusBar.Text;
-			UIEnvironment.VisualStyle.ThemeChanged += (s, e) => _ribbon.BackColor = _quickAccess.BackColor = UIEnvironment.VisualStyle.GetThemeColor(ThemeColor.Background);
+			UIEnvironment.VisualStyle.ThemeChanged += (s, e) => ApplyTheme();
 
 			_refreshTimer.Tick += (s, e) => RefreshStates();
 			Application.Idle += (s, e) => UIEnvironment.RaiseIdle();
@@ -187,12 +187,22 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 				_ribbonPages.Add(page);
 			}
 			ShowRibbonPages();
+			ApplyTheme();
 			BuildQuickAccess();
 			BuildBackstageMenu();
 			_refreshTimer.Start();
 		}
 
 		readonly List<TabPage> _ribbonPages = new List<TabPage>();
+
+		/// <summary>Colours the ribbon and the quick-access toolbar after the theme.</summary>
+		void ApplyTheme()
+		{
+			var color = UIEnvironment.VisualStyle.GetThemeColor(ThemeColor.Background);
+			_ribbon.BackColor = _quickAccess.BackColor = color;
+			foreach (var page in _ribbonPages)
+				page.BackColor = color;
+		}
 
 		void ShowRibbonPages()
 		{
@@ -386,11 +396,11 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		}
 	}
 
-	/// <summary>The options dialog: the registered pages, listed by group, with OK, Cancel and Defaults.</summary>
+	/// <summary>The options dialog: the registered pages in a tree of their groups, with OK, Cancel and Defaults.</summary>
 	internal class OptionsDialog : Form
 	{
 		readonly List<IOptionsPage> _pages;
-		readonly ListBox _list = new ListBox { Dock = DockStyle.Left, Width = 200 };
+		readonly TreeView _tree = new TreeView { Dock = DockStyle.Left, Width = 200, HideSelection = false };
 		readonly Panel _pagePanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
 
 		public OptionsDialog(IEnumerable<Type> pageTypes, string pageId)
@@ -402,39 +412,50 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			foreach (var page in _pages)
 			{
 				page.Reset();
-				_list.Items.Add(page.GroupCaption + ": " + page.Caption);
+				var group = _tree.Nodes[page.GroupCaption] ?? _tree.Nodes.Add(page.GroupCaption, page.GroupCaption);
+				group.Nodes.Add(new TreeNode(page.Caption) { Tag = page });
 			}
+			_tree.ExpandAll();
 			var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 40 };
 			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
 			var ok = new Button { Text = "OK" };
 			var defaults = new Button { Text = "Defaults" };
 			ok.Click += (s, e) => Apply();
-			defaults.Click += (s, e) => { if (_list.SelectedIndex >= 0) _pages[_list.SelectedIndex].SetDefault(); };
+			defaults.Click += (s, e) => SelectedPage?.SetDefault();
 			buttons.Controls.AddRange(new Control[] { cancel, ok, defaults });
 			AcceptButton = ok;
 			CancelButton = cancel;
 			Controls.Add(_pagePanel);
-			Controls.Add(_list);
+			Controls.Add(_tree);
 			Controls.Add(buttons);
-			_list.SelectedIndexChanged += (s, e) => ShowPage();
-			int index = _pages.FindIndex(p => p.Id == pageId);
-			_list.SelectedIndex = _pages.Count == 0 ? -1 : Math.Max(index, 0);
+			_tree.AfterSelect += (s, e) => ShowPage();
+			SelectPage(_pages.FirstOrDefault(p => p.Id == pageId) ?? _pages.FirstOrDefault());
+		}
+
+		internal IOptionsPage SelectedPage { get { return _tree.SelectedNode?.Tag as IOptionsPage; } }
+
+		internal void SelectPage(IOptionsPage page)
+		{
+			_tree.SelectedNode = _tree.Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).FirstOrDefault(n => n.Tag == page);
 		}
 
 		void ShowPage()
 		{
 			_pagePanel.Controls.Clear();
-			if (_list.SelectedIndex >= 0)
-				_pagePanel.Controls.Add(_pages[_list.SelectedIndex].PageControl);
+			if (SelectedPage != null)
+			{
+				SelectedPage.PageControl.Dock = DockStyle.Fill;
+				_pagePanel.Controls.Add(SelectedPage.PageControl);
+			}
 		}
 
 		/// <summary>Applies the modified pages and closes, unless a page has errors.</summary>
 		internal void Apply()
 		{
-			var failing = _pages.FindIndex(p => p.HasErrors());
-			if (failing >= 0)
+			var failing = _pages.FirstOrDefault(p => p.HasErrors());
+			if (failing != null)
 			{
-				_list.SelectedIndex = failing;
+				SelectPage(failing);
 				return;
 			}
 			foreach (var page in _pages.Where(p => p.Modified))

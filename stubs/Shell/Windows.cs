@@ -297,9 +297,11 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 				Insert(window, group);
 		}
 
-		/// <summary>Adds a document window to the centre area and shows it.</summary>
+		/// <summary>Adds a document window to the centre area and shows it at the default zoom.</summary>
 		public void Add(DocumentWindow window)
 		{
+			if (window.Control != null)
+				window.Control.Font = new Font(window.Control.Font.FontFamily, window.Control.Font.Size * (float)UIEnvironment.DefaultWindowZoom);
 			Insert(window, DocumentGroup);
 			window.ActiveTab = true;
 		}
