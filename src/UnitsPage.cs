@@ -12,79 +12,81 @@ namespace RobotStudio
 	/// and edited. The values are the "Quantity.*" options that OptionsSetup applies.
 	/// </summary>
 	[DesignTimeVisible(false)]
-	public class UnitsPage : UserControl, IOptionsPage
+	public partial class UnitsPage : UserControl, IOptionsPage
 	{
 		// The quantities in the order OptionsSetup applies them.
-		static readonly Quantity[] _quantities =
+		static readonly Quantity[] quantities =
 		{
 			Quantity.None, Quantity.Length, Quantity.Angle, Quantity.Time, Quantity.Area, Quantity.Volume,
 			Quantity.Velocity, Quantity.AngularVelocity, Quantity.Acceleration, Quantity.AngularAcceleration,
 			Quantity.Inertia, Quantity.Power, Quantity.Quaternion
 		};
 
-		private ComboBox[] _units = new ComboBox[_quantities.Length];
-		private NumericUpDown[] _displayDecimals = new NumericUpDown[_quantities.Length];
-		private NumericUpDown[] _editDecimals = new NumericUpDown[_quantities.Length];
+		// One row per quantity: its unit and its display and edit decimals.
+		ComboBox[] comboBoxUnits = new ComboBox[quantities.Length];
+		NumericUpDown[] numericUpDownDisplayDecimals = new NumericUpDown[quantities.Length];
+		NumericUpDown[] numericUpDownEditDecimals = new NumericUpDown[quantities.Length];
+
+		/// <summary>
+		/// Set by every control change handler and cleared by Apply and Reset; Modified reports it.
+		/// </summary>
+		bool modified;
 
 		public UnitsPage()
 		{
-			var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 4, AutoScroll = true };
-			table.Controls.Add(new Label { AutoSize = true });
-			table.Controls.Add(new Label { Text = "Unit", AutoSize = true });
-			table.Controls.Add(new Label { Text = "Display decimals", AutoSize = true });
-			table.Controls.Add(new Label { Text = "Edit decimals", AutoSize = true });
-			for (int i = 0; i < _quantities.Length; i++)
+			InitializeComponent();
+
+			for (int i = 0; i < quantities.Length; i++)
 			{
-				Quantity q = _quantities[i];
-				table.Controls.Add(new Label { Text = MainResource.ResourceManager.GetString(q.Name) ?? q.Name, AutoSize = true, Anchor = AnchorStyles.Left });
-				_units[i] = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
-				_units[i].Items.AddRange(q.MeasuringUnits.Values.ToArray());
-				_displayDecimals[i] = new NumericUpDown { Maximum = 10, Width = 60 };
-				_editDecimals[i] = new NumericUpDown { Maximum = 10, Width = 60 };
-				_units[i].SelectedIndexChanged += Control_Changed;
-				_displayDecimals[i].ValueChanged += Control_Changed;
-				_editDecimals[i].ValueChanged += Control_Changed;
-				table.Controls.Add(_units[i]);
-				table.Controls.Add(_displayDecimals[i]);
-				table.Controls.Add(_editDecimals[i]);
+				Quantity q = quantities[i];
+				comboBoxUnits[i] = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
+				comboBoxUnits[i].Items.AddRange(q.MeasuringUnits.Values.ToArray());
+				numericUpDownDisplayDecimals[i] = new NumericUpDown { Maximum = 10, Width = 60 };
+				numericUpDownEditDecimals[i] = new NumericUpDown { Maximum = 10, Width = 60 };
+				comboBoxUnits[i].SelectedIndexChanged += control_Changed;
+				numericUpDownDisplayDecimals[i].ValueChanged += control_Changed;
+				numericUpDownEditDecimals[i].ValueChanged += control_Changed;
+				tableLayoutPanelUnits.Controls.Add(new Label { Text = MainResource.ResourceManager.GetString(q.Name), AutoSize = true, Anchor = AnchorStyles.Left }, 0, i + 1);
+				tableLayoutPanelUnits.Controls.Add(comboBoxUnits[i], 1, i + 1);
+				tableLayoutPanelUnits.Controls.Add(numericUpDownDisplayDecimals[i], 2, i + 1);
+				tableLayoutPanelUnits.Controls.Add(numericUpDownEditDecimals[i], 3, i + 1);
 			}
-			Controls.Add(table);
+
+			// Loading values fires the change handlers, so Reset clears modified last; a new page
+			// starts unmodified.
 			Reset();
 		}
 
-		public string Id { get { return "Units"; } }
-
-		public string Caption { get { return MainResource.UnitsPage; } }
-
-		public string Description { get { return MainResource.UnitsPage; } }
-
-		public string GroupCaption { get { return MainResource.GeneralGroup; } }
-
-		public Control PageControl { get { return this; } }
-
-		public bool Modified { get; private set; }
+		public bool Modified
+		{
+			get { return modified; }
+		}
 
 		public void Apply()
 		{
-			for (int i = 0; i < _quantities.Length; i++)
+			for (int i = 0; i < quantities.Length; i++)
 			{
-				string name = _quantities[i].Name;
-				Options.SetValue("RobotStudio", name + ".Unit", ((MeasuringUnit)_units[i].SelectedItem).Key);
-				Options.SetValue("RobotStudio", name + ".DisplayDecimals", (int)_displayDecimals[i].Value);
-				Options.SetValue("RobotStudio", name + ".EditDecimals", (int)_editDecimals[i].Value);
+				string name = quantities[i].Name;
+				Options.SetValue("RobotStudio", name + ".Unit", ((MeasuringUnit)comboBoxUnits[i].SelectedItem).Key);
+				Options.SetValue("RobotStudio", name + ".DisplayDecimals", (int)numericUpDownDisplayDecimals[i].Value);
+				Options.SetValue("RobotStudio", name + ".EditDecimals", (int)numericUpDownEditDecimals[i].Value);
 			}
-			Modified = false;
+			modified = false;
 		}
 
 		public void Reset()
 		{
-			Show(Options.GetValue);
-			Modified = false;
+			ShowValues(Options.GetValue);
+			modified = false;
 		}
 
+		/// <summary>
+		/// Unlike Reset, this leaves modified as the change handlers set it, so defaults are saved
+		/// only after Apply.
+		/// </summary>
 		public void SetDefault()
 		{
-			Show(Options.GetDefaultValue);
+			ShowValues(Options.GetDefaultValue);
 		}
 
 		public bool HasErrors()
@@ -92,20 +94,49 @@ namespace RobotStudio
 			return false;
 		}
 
-		private void Show(Func<string, string, object> getValue)
+		private void ShowValues(Func<string, string, object> getValue)
 		{
-			for (int i = 0; i < _quantities.Length; i++)
+			for (int i = 0; i < quantities.Length; i++)
 			{
-				Quantity q = _quantities[i];
-				_units[i].SelectedItem = q.MeasuringUnits[(string)getValue("RobotStudio", q.Name + ".Unit")];
-				_displayDecimals[i].Value = (int)getValue("RobotStudio", q.Name + ".DisplayDecimals");
-				_editDecimals[i].Value = (int)getValue("RobotStudio", q.Name + ".EditDecimals");
+				Quantity q = quantities[i];
+				comboBoxUnits[i].SelectedItem = q.MeasuringUnits[(string)getValue("RobotStudio", q.Name + ".Unit")];
+				numericUpDownDisplayDecimals[i].Value = (int)getValue("RobotStudio", q.Name + ".DisplayDecimals");
+				numericUpDownEditDecimals[i].Value = (int)getValue("RobotStudio", q.Name + ".EditDecimals");
 			}
 		}
 
-		private void Control_Changed(object sender, EventArgs e)
+		private void control_Changed(object sender, EventArgs e)
 		{
-			Modified = true;
+			modified = true;
 		}
+
+		#region IOptionsPage Members
+
+		public string Id
+		{
+			get { return "Units"; }
+		}
+
+		public string Caption
+		{
+			get { return MainResource.UnitsPage; }
+		}
+
+		public string Description
+		{
+			get { return MainResource.UnitsPage; }
+		}
+
+		public string GroupCaption
+		{
+			get { return MainResource.GeneralGroup; }
+		}
+
+		public Control PageControl
+		{
+			get { return this; }
+		}
+
+		#endregion
 	}
 }
