@@ -227,11 +227,14 @@ namespace RobotStudio.Tests
 			Options.SetValue("RobotStudio", "HiddenDialogSave", true);
 			Options.SetValue("RobotStudio", "NextDriverCheck", "2030-01-01");
 			Options.SetValue("RobotStudio", "Hidden", true);
+			File.WriteAllText(Path.Combine(AppConfiguration.LocalAppDataDirectory, "uasusers.xml"),
+				"<Users><UASUsers><UASUser><UserName>Operator</UserName></UASUser><UASUser><UserName>Service</UserName></UASUser></UASUsers></Users>");
 		}
 
 		static bool ApplyAppearance(int idle)
 		{
 			Record("theme", UIEnvironment.VisualStyle.Theme.ToString());
+			Record("users", string.Join(",", AppConfiguration.GetMRUList("UASUsers")) + " " + File.Exists(Path.Combine(AppConfiguration.LocalAppDataDirectory, "uasusers.xml")));
 			var page = new GeneralAppearancePage();
 			var language = Find<ComboBox>(page, "comboBoxAppLanguage");
 			language.SelectedItem = "English";
@@ -247,11 +250,12 @@ namespace RobotStudio.Tests
 		}
 
 		[Fact]
-		public void StoredValuesOutliveTheDefaultsAndAppearanceRestartsOnlyForANewLanguage()
+		public void StoredValuesOutliveTheDefaultsTheUserListMovesAndAppearanceRestartsOnlyForANewLanguage()
 		{
 			var run = ProgramRun.Run(ProgramRun.NewDataDirectory(), typeof(OptionsTests), nameof(StoreThemeAndHiddenDialogs), nameof(ApplyAppearance));
 
 			Assert.Equal("Silver", run.GetData("theme"));
+			Assert.Equal("Operator,Service False", run.GetData("users"));
 			Assert.False((bool)run.GetData("sameLanguageRestart"));
 			Assert.True((bool)run.GetData("restart"));
 			Assert.Equal("fr-FR", run.GetData("language"));
