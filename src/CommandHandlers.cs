@@ -47,6 +47,42 @@ namespace RobotStudio
     static extern int GetClassName(IntPtr hWnd, [Out] StringBuilder lpClassName, int nMaxCount);
 
     static StringBuilder m_getClassNameStringBuilder = new StringBuilder(256);
+
+    /// <summary>
+    /// True where user32 can be called; under Mono it can't, and the focus is then read from the
+    /// active form instead.
+    /// </summary>
+    static readonly Lazy<bool> _isUser32Available = new Lazy<bool>(() =>
+    {
+      try
+      {
+        GetFocus();
+        return true;
+      }
+      catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+      {
+        return false;
+      }
+    });
+
+    /// <summary>
+    /// The WinForms control with keyboard focus and the native handle of the focus. Without user32
+    /// the control is the innermost active control of the active form (the main window while no
+    /// form is active), and the handle is zero.
+    /// </summary>
+    static Control GetFocusedControl(out IntPtr ptr)
+    {
+      ptr = IntPtr.Zero;
+      if (_isUser32Available.Value)
+      {
+        ptr = GetFocus();
+        return Control.FromHandle(ptr);
+      }
+      Control control = Form.ActiveForm ?? UIEnvironment.MainWindow;
+      while (control is ContainerControl && ((ContainerControl)control).ActiveControl != null)
+        control = ((ContainerControl)control).ActiveControl;
+      return control;
+    }
     #endregion Interop
 
     #region Command & Undo Handler Registration
@@ -240,8 +276,8 @@ namespace RobotStudio
       // window class name when the handle is not a WinForms control.
       if (e.Id != null && e.Id.StartsWith("Edit", StringComparison.Ordinal))
       {
-        var ptr = GetFocus();
-        var control = Control.FromHandle(ptr);
+        IntPtr ptr;
+        var control = GetFocusedControl(out ptr);
         var tb = control as System.Windows.Forms.TextBoxBase;
         var lb = control as ListBox;
         var lv = control as ListView;
@@ -295,7 +331,7 @@ namespace RobotStudio
               break;
           }
         }
-        else if (control == null)
+        else if (control == null && _isUser32Available.Value)
         {
           // The class name is read into a shared buffer of 256 characters. This is only safe
           // because the handler runs on the UI thread.
@@ -372,12 +408,12 @@ namespace RobotStudio
       // run afterwards.
       if (e.Control.Id != null && e.Control.Id.StartsWith("Edit", StringComparison.Ordinal))
       {
-        var ptr = GetFocus();
+        IntPtr ptr;
+        var control = GetFocusedControl(out ptr);
         
         
         if (Program.IsWpfAvailable)
           ExecuteInWpfFocus(e);
-        var control = Control.FromHandle(ptr);
         var tb = control as System.Windows.Forms.TextBoxBase;
         var lb = control as ListBox;
         var lv = control as ListView;
@@ -440,7 +476,7 @@ namespace RobotStudio
               break;
           }
         }
-        else
+        else if (_isUser32Available.Value)
         {
 					// A local buffer is used here, unlike UpdateCommandUI, which reuses the shared
 					// one.
