@@ -64,7 +64,7 @@ namespace ValleTia.GUISupport
 		public static Font Font { get { return SystemFonts.MessageBoxFont; } }
 	}
 
-	/// <summary>The program's help: help files in the Help folder of its data, topics by help id.</summary>
+	/// <summary>The program's help: help files in the Help folder of its data, topics by help id, opened with the system's viewer.</summary>
 	public static class HelpServices
 	{
 		static string HelpDirectory { get { return Path.Combine(AppConfiguration.DataDirectory, "Help"); } }
@@ -94,7 +94,14 @@ namespace ValleTia.GUISupport
 				Logger.AddMessage(new LogMessage("Help file not found: " + path, LogMessageSeverity.Warning));
 				return;
 			}
-			Process.Start(path);
+			try
+			{
+				Process.Start(path);
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				Logger.AddMessage(new LogMessage("No viewer for the help file " + path, LogMessageSeverity.Warning));
+			}
 		}
 
 		static string TopicPath(string helpId) { return Path.Combine(HelpDirectory, helpId + ".html"); }

@@ -142,6 +142,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		/// </summary>
 		internal Action Implementation { get; set; }
 
+		/// <summary>The button group whose item this button is; the group runs through the pipeline for it.</summary>
+		internal CommandBarButtonGroup Group { get; set; }
+
 		/// <summary>Enabled as the shell shows it: the default, the button's own handlers, then the global ones.</summary>
 		public bool IsEnabled
 		{
@@ -185,10 +188,14 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		public void Show(int x, int y)
 		{
 			RaiseUpdateContent();
-			var menu = new ContextMenuStrip();
-			ShellMenus.Fill(menu.Items, ShownControls);
-			menu.Show(new Point(x, y));
+			Menu?.Dispose();
+			Menu = new ContextMenuStrip();
+			ShellMenus.Fill(Menu.Items, ShownControls);
+			Menu.Show(new Point(x, y));
 		}
+
+		/// <summary>The menu shown last by Show; it is disposed when the popup shows again.</summary>
+		internal ContextMenuStrip Menu { get; private set; }
 	}
 
 	public class CommandBarGalleryPopup : CommandBarPopup
@@ -235,6 +242,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			foreach (var item in e.Items.OfType<CommandBarButton>().Where(b => !b.HasHandlers))
 			{
 				var tag = item.Tag;
+				item.Group = this;
 				item.ExecuteCommand += (s, a) => ExecuteCommand?.Invoke(this, new CommandGroupExecuteCommandEventArgs(tag));
 			}
 			return e.Items;
@@ -315,7 +323,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			get { CommandBarControl c; return id != null && _byId.TryGetValue(id, out c) ? c : null; }
 		}
 
-		internal void Register(CommandBarControl control) { _byId[control.Id] = control; }
+		/// <summary>The first control made with an id keeps it; a later one of the same id is not found by id.</summary>
+		internal void Register(CommandBarControl control)
+		{
+			if (this[control.Id] == null)
+				_byId[control.Id] = control;
+		}
 
 		public void Remove(CommandBarControl control)
 		{
@@ -383,14 +396,15 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 	{
 		/// <summary>
 		/// Works out Enabled and Checked: the default, the button's handlers, then the global
-		/// handlers; a failing handler is logged once and leaves the state as it found it.
+		/// handlers; a failing handler is logged once and leaves the state as it found it. A button
+		/// with a disabled reason is disabled.
 		/// </summary>
 		internal static void UpdateState(CommandBarButton button, out bool enabled, out bool isChecked)
 		{
 			var e = new UpdateCommandUIEventArgs(button.Id, button.DefaultEnabled || button.HasHandlers);
 			Guard(() => { button.RaiseUpdate(e); return null; });
 			Guard(() => { UIEnvironment.RaiseUpdateCommandUI(button, e); return null; });
-			enabled = e.Enabled;
+			enabled = e.Enabled && Guard(() => GetDisabledReason(button)) == null;
 			isChecked = e.Checked;
 		}
 
@@ -415,11 +429,11 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		}
 
 		/// <summary>The reason a control is disabled, from its own and the global track handlers.</summary>
-		internal static string GetDisabledReason(CommandBarButton button)
+		internal static string GetDisabledReason(CommandBarControl control)
 		{
-			var e = new TrackCommandBarControlEventArgs(button.Id);
-			button.RaiseTrack(e);
-			UIEnvironment.RaiseTrackCommandBarControl(button, e);
+			var e = new TrackCommandBarControlEventArgs(control.Id);
+			(control as CommandBarButton)?.RaiseTrack(e);
+			UIEnvironment.RaiseTrackCommandBarControl(control, e);
 			return e.DisabledReason;
 		}
 

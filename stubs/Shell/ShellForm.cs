@@ -54,6 +54,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			{
 				ToolStripDropDownItem drop = inMenu ? (ToolStripDropDownItem)new ToolStripMenuItem(popup.ToString()) : new ToolStripDropDownButton(popup.ToString());
 				drop.Image = popup.Image;
+				var reason = EventDispatcher.Guard(() => EventDispatcher.GetDisabledReason(popup));
+				if (reason != null)
+				{
+					drop.Enabled = false;
+					drop.ToolTipText = reason;
+				}
 				drop.DropDownItems.Add(new ToolStripSeparator());
 				drop.DropDownOpening += (s, e) =>
 				{
@@ -133,6 +139,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
 			var statusStrip = new StatusStrip();
 			statusStrip.Items.Add(_status);
+			// The command pipeline empties the text before each command; the bar keeps its height.
+			statusStrip.MinimumSize = new Size(0, statusStrip.Height);
 
 			_backstage.Controls.Add(_backstagePage);
 			_backstage.Controls.Add(_backstageMenu);
@@ -239,6 +247,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 				}
 			};
 			_quickAccess.Items.Add(customize);
+			var search = UIEnvironment.CommandBarControls["QuickAccess"] as CommandBarCustomControl;
+			if (search != null && search.Control != null)
+				_quickAccess.Items.Add(new ToolStripControlHost(search.Control) { Alignment = ToolStripItemAlignment.Right, AutoSize = false, Width = 180 });
 		}
 
 		void BuildBackstageMenu()

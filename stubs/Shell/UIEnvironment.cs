@@ -175,9 +175,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			UpdateCommandUI?.Invoke(button, e);
 		}
 
-		internal static void RaiseTrackCommandBarControl(CommandBarButton button, TrackCommandBarControlEventArgs e)
+		internal static void RaiseTrackCommandBarControl(CommandBarControl control, TrackCommandBarControlEventArgs e)
 		{
-			TrackCommandBarControl?.Invoke(button, e);
+			TrackCommandBarControl?.Invoke(control, e);
 		}
 
 		internal static void RaiseIdle() { Idle?.Invoke(null, EventArgs.Empty); }
@@ -194,11 +194,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
 		/// <summary>
 		/// Runs a command as a click does: ExecutingCommand (which may cancel it), the command,
-		/// then ExecutedCommand with any exception the command threw.
+		/// then ExecutedCommand with any exception the command threw. An item of a button group
+		/// runs as its group.
 		/// </summary>
 		internal static void RunCommand(CommandBarButton button)
 		{
-			var executing = new ExecutingCommandEventArgs(button);
+			var control = (CommandBarControl)button.Group ?? button;
+			var executing = new ExecutingCommandEventArgs(control);
 			ExecutingCommand?.Invoke(null, executing);
 			if (executing.Cancel)
 				return;
@@ -211,7 +213,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			{
 				exception = ex;
 			}
-			ExecutedCommand?.Invoke(null, new ExecutedCommandEventArgs(button, exception));
+			ExecutedCommand?.Invoke(null, new ExecutedCommandEventArgs(control, exception));
 		}
 
 		internal static void AddContextMenu(string type, List<string> ids) { _contextMenus[type] = ids; }
