@@ -188,6 +188,8 @@ namespace RobotStudio
 			CommandHandlers.RegisterCommandHandlers();
 			HelpCommands.Register();
 			EditUndoCommands.Register();
+			QuickAccess.Init();
+			new UndoGuard();
 
 			// Customization
 
