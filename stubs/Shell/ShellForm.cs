@@ -140,8 +140,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			var statusStrip = new StatusStrip();
 			statusStrip.MinimumSize = new Size(0, 22);
 			statusStrip.Items.Add(_status);
-			// The command pipeline empties the text before each command; the bar keeps its height.
-			statusStrip.MinimumSize = new Size(0, statusStrip.Height);
 
 			_backstage.Controls.Add(_backstagePage);
 			_backstage.Controls.Add(_backstageMenu);

@@ -218,17 +218,6 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 				if (Tabs.SelectedTab != null)
 					Window.SetActiveWindow((Window)Tabs.SelectedTab.Tag);
 			};
-			// A right click on a window's tab shows the window's menu.
-			Tabs.MouseUp += (s, e) =>
-			{
-				var page = Tabs.TabPages.Cast<TabPage>().Where((p, i) => Tabs.GetTabRect(i).Contains(e.Location)).FirstOrDefault();
-				var window = page?.Tag as Window;
-				if (e.Button != MouseButtons.Right || window == null || !window.Menu.Controls.Any())
-					return;
-				var menu = new ContextMenuStrip();
-				ShellMenus.Fill(menu.Items, window.Menu.Controls);
-				menu.Show(Tabs, e.Location);
-			};
 		}
 
 		public DockStyle Dock { get; private set; }
