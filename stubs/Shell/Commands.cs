@@ -383,11 +383,12 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 	{
 		/// <summary>
 		/// Works out Enabled and Checked: the default, the button's handlers, then the global
-		/// handlers; a failing handler is logged once and leaves the state as it found it.
+		/// handlers; a failing handler is logged once and leaves the state as it found it. A button
+		/// made at run time without an id (a backstage list item) starts from DefaultEnabled alone.
 		/// </summary>
 		internal static void UpdateState(CommandBarButton button, out bool enabled, out bool isChecked)
 		{
-			var e = new UpdateCommandUIEventArgs(button.Id, button.DefaultEnabled || button.HasHandlers);
+			var e = new UpdateCommandUIEventArgs(button.Id, button.DefaultEnabled || (button.Id != null && button.HasHandlers));
 			Guard(() => { button.RaiseUpdate(e); return null; });
 			Guard(() => { UIEnvironment.RaiseUpdateCommandUI(button, e); return null; });
 			enabled = e.Enabled;

@@ -152,6 +152,9 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			UIEnvironment.BackstageVisibleChanged += (s, e) => ShowBackstage();
 			UIEnvironment.ApplicationMenu.ActiveBackstageControlChanged += (s, e) => ShowBackstagePage();
 			UIEnvironment.ApplicationMenu.Controls.Changed += (s, e) => BuildBackstageMenu();
+			// A station or document that opens (from a backstage page, too) is shown at once.
+			Project.ActiveProjectChanged += (s, e) => { if (Project.ActiveProject != null) UIEnvironment.BackstageVisible = false; };
+			Window.ActiveWindowChanged += (s, e) => { if (s is DocumentWindow) UIEnvironment.BackstageVisible = false; };
 			UIEnvironment.QuickAccessToolBar.Controls.Changed += (s, e) => BuildQuickAccess();
 			UIEnvironment.StatusBar.TextChanged += (s, e) => _status.Text = UIEnvironment.StatusBar.Text;
 			UIEnvironment.VisualStyle.ThemeChanged += (s, e) => _ribbon.BackColor = _quickAccess.BackColor = UIEnvironment.VisualStyle.GetThemeColor(ThemeColor.Background);
