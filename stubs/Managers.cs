@@ -86,7 +86,7 @@ namespace ValleTia.OnlineManagement
 			var label = new Label { AutoSize = true, Name = window?.Caption ?? "" };
 			if (window != null)
 				label.Text = (window.FilePath ?? window.Caption) + System.Environment.NewLine +
-					window.Content.Split('\n').Length + " lines, " + window.Content.Length + " characters";
+					window.Content.TrimEnd('\r', '\n').Split('\n').Length + " lines, " + window.Content.Length + " characters";
 			return label;
 		}
 	}
@@ -106,6 +106,7 @@ namespace ValleTia.StationManagement
 			Implement("FileSave", () => FileCommandServices.Save(false), () => Project.ActiveProject != null);
 			Implement("FileSaveAs", () => FileCommandServices.Save(true), () => Project.ActiveProject != null);
 			Implement("FileClose", () => Project.ActiveProject = null, () => Project.ActiveProject != null);
+			Implement("FileUnpackAndWork", FileCommandServices.UnpackAndWork, () => true);
 			Logger.AddMessage(new LogMessage("Station manager started."));
 		}
 
@@ -212,6 +213,22 @@ namespace ValleTia.FileCommands
 				station.DocumentInfo.Revision = (string)info.Attribute("Revision");
 				station.DocumentInfo.Comments = (string)info.Attribute("Comments");
 			}
+			station.Irc5Controllers.AddRange(root.Elements("Controller").Select(e => new Irc5Controller { Name = (string)e.Attribute("name"), SystemPath = (string)e.Attribute("systemPath") }));
+			// Components of one library share its library object.
+			Func<XElement, string> library = e => (string)e.Attribute("library") ?? "";
+			var libraries = root.Elements("Component").Select(library).Where(l => l != "").Distinct().ToDictionary(l => l, l => new GraphicComponentLibrary { FileInfo = new FileInfo(l) });
+			station.Objects.AddRange(root.Elements("Component").Select(e => new Part
+			{
+				Name = (string)e.Attribute("name"),
+				Library = libraries.ContainsKey(library(e)) ? libraries[library(e)] : null,
+				Source = (string)e.Attribute("source"),
+			}));
+			station.Documents.AddRange(root.Elements("Document").Select(e => new ProjectDocument
+			{
+				Type = (ProjectDocumentType)Enum.Parse(typeof(ProjectDocumentType), (string)e.Attribute("type")),
+				UIVisible = (bool)e.Attribute("visible"),
+				Url = (string)e.Attribute("url"),
+			}));
 			Project.ActiveProject = station;
 			if (addToRecent)
 				AddRecentStation(path);
@@ -256,7 +273,16 @@ namespace ValleTia.FileCommands
 				OpenStation(dialog.FileName, true, false);
 		}
 
-		/// <summary>Writes the active station and its document information to its file.</summary>
+		/// <summary>A packed station (.rspag) holds a station file: it opens as a station.</summary>
+		internal static void UnpackAndWork()
+		{
+			var dialog = new ShellOpenFileDialog();
+			dialog.SetFilter("Pack and Go|*.rspag");
+			if (dialog.ShowDialog(UIEnvironment.MainWindow) == DialogResult.OK)
+				OpenStation(dialog.FileName, true, false);
+		}
+
+		/// <summary>Writes the active station, its document information and related items to its file.</summary>
 		internal static void Save(bool saveAs)
 		{
 			var project = Project.ActiveProject;
@@ -278,9 +304,14 @@ namespace ValleTia.FileCommands
 		{
 			project.RaiseSaving();
 			var info = project.DocumentInfo;
+			var station = project as Station ?? new Station(project.Name);
 			new XElement("Station", new XAttribute("name", project.Name),
 				new XElement("DocumentInfo", new XAttribute("Author", info.Author ?? ""), new XAttribute("Title", info.Title ?? ""),
-					new XAttribute("Revision", info.Revision ?? ""), new XAttribute("Comments", info.Comments ?? ""))).Save(path);
+					new XAttribute("Revision", info.Revision ?? ""), new XAttribute("Comments", info.Comments ?? "")),
+				station.Irc5Controllers.Select(c => new XElement("Controller", new XAttribute("name", c.Name ?? ""), new XAttribute("systemPath", c.SystemPath ?? ""))),
+				station.GetAllObjects().OfType<GraphicComponent>().Select(c => new XElement("Component", new XAttribute("name", c.Name ?? ""),
+					new XAttribute("library", c.Library?.FileInfo.FullName ?? ""), new XAttribute("source", (c as Part)?.Source ?? ""))),
+				station.Documents.Select(d => new XElement("Document", new XAttribute("type", d.Type), new XAttribute("visible", d.UIVisible), new XAttribute("url", d.Url ?? "")))).Save(path);
 			project.FileInfo = new FileInfo(path);
 			project.IsDirty = false;
 			project.RaiseSaved();

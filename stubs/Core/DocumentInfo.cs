@@ -63,7 +63,7 @@ namespace DRAVEVIO.Robotics.RobotStudio
 				table.Controls.Add(new Label { Text = row.Item1, AutoSize = true });
 				row.Item2.Dock = DockStyle.Fill;
 				((TextBox)row.Item2).ReadOnly = readOnly;
-				row.Item2.TextChanged += (s, e) => InfoChanged?.Invoke(this, EventArgs.Empty);
+				row.Item2.TextChanged += (s, e) => { if (!_updating) InfoChanged?.Invoke(this, EventArgs.Empty); };
 				table.Controls.Add(row.Item2);
 			}
 			table.Controls.Add(_preview);
@@ -79,14 +79,19 @@ namespace DRAVEVIO.Robotics.RobotStudio
 		public string Comments { get { return _comments.Text; } }
 		public Image Preview { get { return _preview.Image; } set { _preview.Image = value; } }
 
+		bool _updating;
+
+		/// <summary>Shows the information; only the user's edits raise InfoChanged.</summary>
 		public void Update(DocumentInfo info, FileInfo file)
 		{
+			_updating = true;
 			_author.Text = info.Author;
 			_title.Text = info.Title;
 			_revision.Text = info.Revision;
 			_comments.Text = info.Comments;
 			_preview.Image = info.Preview;
 			_file.Text = file == null ? "" : file.FullName + "\n" + file.Length + " bytes, " + file.LastWriteTime;
+			_updating = false;
 		}
 
 		public void Clear()
