@@ -1,0 +1,5 @@
+! A program module with an empty main routine.
+MODULE Module1
+    PROC main()
+    ENDPROC
+ENDMODULE
