@@ -34,6 +34,13 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 	public static class PrintManager
 	{
 		public static readonly PrinterSettings PrinterSettings = new PrinterSettings();
+		static PageSettings _pageSettings;
+
+		/// <summary>The page settings chosen in the printer properties; every print uses them.</summary>
+		static PageSettings PageSettings
+		{
+			get { return _pageSettings ?? (_pageSettings = (PageSettings)PrinterSettings.DefaultPageSettings.Clone()); }
+		}
 
 		/// <summary>The active window when it can print; else the last active printable tool window.</summary>
 		public static object CurrentPrintableWindow
@@ -58,6 +65,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		public static void Print(PrintDocument document, bool showDialog)
 		{
 			document.PrinterSettings = PrinterSettings;
+			document.DefaultPageSettings = PageSettings;
 			if (showDialog)
 			{
 				using (var dialog = new PrintDialog { Document = document, UseEXDialog = true })
@@ -69,7 +77,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 
 		public static void OpenPrinterPropertiesDialog()
 		{
-			using (var dialog = new PageSetupDialog { PrinterSettings = PrinterSettings, PageSettings = PrinterSettings.DefaultPageSettings })
+			using (var dialog = new PageSetupDialog { PrinterSettings = PrinterSettings, PageSettings = PageSettings })
 				dialog.ShowDialog(UIEnvironment.MainWindow);
 		}
 	}
