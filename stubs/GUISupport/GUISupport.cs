@@ -218,11 +218,16 @@ namespace ValleTia.Support
 		public void InsertLink(string text, string address)
 		{
 			int start = TextLength;
+			var color = SelectionColor;
+			var font = SelectionFont ?? Font;
 			AppendText(text);
 			Select(start, text.Length);
 			SelectionColor = Color.Blue;
-			SelectionFont = new Font(SelectionFont ?? Font, FontStyle.Underline);
+			SelectionFont = new Font(font, FontStyle.Underline);
+			// Text appended after the link keeps the style it had before.
 			Select(TextLength, 0);
+			SelectionColor = color;
+			SelectionFont = font;
 			_links.Add(Tuple.Create(start, text.Length, address == null ? text : text + "#" + address));
 		}
 
