@@ -273,13 +273,13 @@ namespace ValleTia.FileCommands
 				OpenStation(dialog.FileName, true, false);
 		}
 
-		/// <summary>A packed station (.rspag) holds a station file: it opens as a station.</summary>
+		/// <summary>A packed station (.rspag) holds a station file: it opens as a station, not listed as recent.</summary>
 		internal static void UnpackAndWork()
 		{
 			var dialog = new ShellOpenFileDialog();
 			dialog.SetFilter("Pack and Go|*.rspag");
 			if (dialog.ShowDialog(UIEnvironment.MainWindow) == DialogResult.OK)
-				OpenStation(dialog.FileName, true, false);
+				OpenStation(dialog.FileName, false, false);
 		}
 
 		/// <summary>Writes the active station, its document information and related items to its file.</summary>
