@@ -383,7 +383,7 @@ namespace RobotStudio.Tests
 					Show("BackstageTabHelp");
 					return true;
 				},
-				() => Until(() => All<RichTextBoxEx>(Page("BackstageTabHelp")).Any(b => b.Text.Contains("Robots"))),
+				() => Until(() => All<RichTextBoxEx>(Page("BackstageTabHelp")).Any(b => b.Text.Contains("Robots")) && Items(All<BackstageCommandList>(Page("BackstageTabHelp")).Single()).Any()),
 				() =>
 				{
 					var page = Page("BackstageTabHelp");
