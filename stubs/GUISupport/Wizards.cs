@@ -1,5 +1,6 @@
 // Stand-in for the host's wizard controls (ValleTia.Wizards): a page stack with Back, Next,
-// Finish, Cancel and Help buttons, and pages with an optional white header.
+// Finish, Cancel and Help buttons, and pages with an optional white header. Without a Finish
+// button (FinishButton false), Next reads Finish on the last page and finishes.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -76,11 +77,18 @@ namespace ValleTia.Wizards
 			}
 			Controls.Add(_buttons);
 			btnBack.Click += (s, e) => Turn(Back, _current - 1);
-			btnNext.Click += (s, e) => Turn(Next, _current + 1);
+			btnNext.Click += (s, e) =>
+			{
+				if (OnFinishPage)
+					Finish?.Invoke(this, EventArgs.Empty);
+				else
+					Turn(Next, _current + 1);
+			};
 			btnFinish.Click += (s, e) => Finish?.Invoke(this, EventArgs.Empty);
 			btnCancel.Click += (s, e) => Cancel?.Invoke(this, EventArgs.Empty);
 			btnHelp.Click += (s, e) => Help?.Invoke(this, EventArgs.Empty);
 			FinishButton = true;
+			btnBack.Enabled = false;
 		}
 
 		public List<WizardPage> WizardPages { get; private set; }
@@ -93,7 +101,20 @@ namespace ValleTia.Wizards
 		public bool NextButtonEnabled { get { return btnNext.Enabled; } set { btnNext.Enabled = value; } }
 		public bool BackButtonEnabled { get { return btnBack.Enabled; } set { btnBack.Enabled = value; } }
 		public bool CancelButtonEnabled { get { return btnCancel.Enabled; } set { btnCancel.Enabled = value; } }
-		public bool FinishButtonEnabled { get { return btnFinish.Enabled; } set { btnFinish.Enabled = value; } }
+
+		/// <summary>Without a Finish button, this is also the state of Next on the last page.</summary>
+		public bool FinishButtonEnabled
+		{
+			get { return btnFinish.Enabled; }
+			set
+			{
+				btnFinish.Enabled = value;
+				if (OnFinishPage)
+					btnNext.Enabled = value;
+			}
+		}
+
+		bool OnFinishPage { get { return !FinishButton && _current == WizardPages.Count - 1; } }
 
 		public WizardPage CurrentPage { get { return _current >= 0 && _current < WizardPages.Count ? WizardPages[_current] : null; } }
 
@@ -107,8 +128,9 @@ namespace ValleTia.Wizards
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
+			// The first page keeps the button states that the owner set.
 			if (_current < 0 && WizardPages.Count > 0)
-				GoToPage(WizardPages[0]);
+				ShowPage(0);
 		}
 
 		void Turn(EventHandler<WizardEventArgs> handler, int target)
@@ -121,16 +143,22 @@ namespace ValleTia.Wizards
 				GoToPage(WizardPages[target]);
 		}
 
-		/// <summary>Shows the page; PageChanged tells the old and new index.</summary>
+		void ShowPage(int index)
+		{
+			_current = index;
+			foreach (var p in Controls.OfType<WizardPage>())
+				p.Visible = p == WizardPages[index];
+			WizardPages[index].BringToFront();
+			btnBack.Enabled = index > 0;
+			btnNext.Text = OnFinishPage ? "Finish" : "Next >";
+		}
+
+		/// <summary>Shows the page with Next enabled; PageChanged tells the old and new index.</summary>
 		public void GoToPage(WizardPage page)
 		{
 			int old = Math.Max(_current, 0);
-			_current = WizardPages.IndexOf(page);
-			foreach (var p in Controls.OfType<WizardPage>())
-				p.Visible = p == page;
-			page.BringToFront();
-			btnBack.Enabled = _current > 0;
-			btnNext.Enabled = _current < WizardPages.Count - 1;
+			ShowPage(WizardPages.IndexOf(page));
+			btnNext.Enabled = true;
 			PageChanged?.Invoke(this, new PageChangedEventArgs(old, _current));
 		}
 	}
