@@ -74,8 +74,10 @@ namespace RobotStudio.Licensing
             bool testProxy = false;
             WebException errWebException = e.Error as System.Net.WebException;
             // Only ConnectFailure triggers the proxy retry; name-resolution or protocol errors are
-            // reported straight away.
-            if (!Object.ReferenceEquals(null, errWebException) && errWebException.Status == WebExceptionStatus.ConnectFailure)
+            // reported straight away. The retry looks the proxy up through WinHTTP, so it is
+            // skipped where there is no WinHTTP (Mono outside Windows).
+            if (!Object.ReferenceEquals(null, errWebException) && errWebException.Status == WebExceptionStatus.ConnectFailure &&
+                Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 testProxy = true;
             }
