@@ -1,6 +1,6 @@
 // Stand-in for the host's licence validator (DRAVEVIO.Robotics.RobotStudio.LicenseValidator): it
-// initializes, but no licence is ever valid or installed; installing, checking out and checking
-// in always fail. The network licence server setting is kept in the options.
+// initializes, but installs no licence: its store stays empty, and installing, checking out and
+// checking in always fail. The network licence server setting is kept in the options.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -109,9 +109,12 @@ namespace DRAVEVIO.Robotics.RobotStudio
 			return information != null;
 		}
 
+		/// <summary>The licence store: nothing installs into it, so it stays empty; only a test's own call adds to it.</summary>
+		public static readonly List<LicenseInformation> Installed = new List<LicenseInformation>();
+
 		public static LicenseInformation[] GetInstalledLicenses()
 		{
-			return new LicenseInformation[0];
+			return Installed.ToArray();
 		}
 
 		public static bool InstallLicense(byte[] data, out LicenseInformation information, bool trial)
@@ -123,7 +126,8 @@ namespace DRAVEVIO.Robotics.RobotStudio
 
 		public static void UninstallLicense(string activationKey)
 		{
-			_lastError = "No licence with the key '" + activationKey + "' is installed.";
+			if (Installed.RemoveAll(l => l.ActivationKey == activationKey) == 0)
+				_lastError = "No licence with the key '" + activationKey + "' is installed.";
 		}
 
 		public static string GetLastError() { return _lastError; }
