@@ -83,6 +83,9 @@ namespace RobotStudio.Tests
 		{
 			var forms = Application.OpenForms.Cast<Form>().ToList();
 			var wizard = forms.FirstOrDefault(f => f.GetType().Name == "ActivationWizard");
+			// A script that drives the wizard itself sets "keepWizard" in its before method.
+			if (AppDomain.CurrentDomain.GetData("keepWizard") != null)
+				wizard = null;
 			if (wizard != null)
 			{
 				AppDomain.CurrentDomain.SetData("wizard", true);

@@ -92,10 +92,13 @@ namespace RobotStudio.API.Internal
 
 	public class WebHelper
 	{
-		/// <summary>The web addresses, from the app settings "Url.&lt;name&gt;".</summary>
+		/// <summary>
+		/// The web addresses, from the app settings "Url.&lt;name&gt;"; an address in the application
+		/// domain's data under the same key comes first (a test's own service).
+		/// </summary>
 		public static class Url
 		{
-			static string Get(string name) { return ConfigurationManager.AppSettings["Url." + name]; }
+			static string Get(string name) { return AppDomain.CurrentDomain.GetData("Url." + name) as string ?? ConfigurationManager.AppSettings["Url." + name]; }
 
 			public static string Services { get { return Get("Services"); } }
 			public static string ActivationService { get { return Get("ActivationService"); } }
