@@ -88,7 +88,6 @@ namespace ValleTia.Wizards
 			btnCancel.Click += (s, e) => Cancel?.Invoke(this, EventArgs.Empty);
 			btnHelp.Click += (s, e) => Help?.Invoke(this, EventArgs.Empty);
 			FinishButton = true;
-			btnBack.Enabled = false;
 		}
 
 		public List<WizardPage> WizardPages { get; private set; }
