@@ -66,10 +66,11 @@ namespace ValleTia.StudioAppFramework
 			_mainForm.Show();
 		}
 
-		/// <summary>Runs the main form until it closes, then saves the options.</summary>
+		/// <summary>Runs the main form until it closes (not at all when it closed already, as on a restart), then saves the options.</summary>
 		public static void Run()
 		{
-			Application.Run(_mainForm);
+			if (!_mainForm.IsDisposed)
+				Application.Run(_mainForm);
 			DRAVEVIO.Robotics.RobotStudio.Options.Save();
 		}
 
