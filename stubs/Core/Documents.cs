@@ -88,7 +88,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Documents
 
 		internal override IEnumerable<Document> Browse(string path)
 		{
-			var doc = WebHelper.DownloadXmlDocument(Url + path).Result;
+			// Waited for off the UI thread's context, which the download would otherwise wait for.
+			var doc = System.Threading.Tasks.Task.Run(() => WebHelper.DownloadXmlDocument(Url + path)).Result;
 			return doc.Root.Elements("Document").Select(e => new Document
 			{
 				Provider = this,
