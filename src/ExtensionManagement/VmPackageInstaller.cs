@@ -366,7 +366,9 @@ namespace RobotStudio.ExtensionManagement
 
     public class VmPackage : ViewModelBase
     {
-        private ImageSource _imgSource;
+        // Typed object, not ImageSource: Mono loads no class with a field of a WPF type, and the
+        // package install path creates this class.
+        private object _imgSource;
 
         public string Title { get; set; }
         public string Author { get; set; }
@@ -420,7 +422,7 @@ namespace RobotStudio.ExtensionManagement
                 // wins over GdiImage.
                 if (_imgSource == null)
                     _imgSource = ImageSourceFromGdiBitmap(this.GdiImage);
-                return _imgSource;
+                return (ImageSource)_imgSource;
             }
             set
             {

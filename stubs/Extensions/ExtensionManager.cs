@@ -1,6 +1,7 @@
 // Stand-in for the host's package management (RobotStudio.API.Internal.ExtensionManagement):
 // distribution packages are folders under the per-user Packages folder, each described by a
-// package.xml manifest; a .rspak file is a zip of such a folder.
+// package.xml manifest (or, when made from a product manifest, a robot package folder); a .rspak
+// file is a zip of such a folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using RobotStudio.Services.Systems.Gandalf;
 using ValleTia.GUISupport;
 
 namespace RobotStudio.API.Internal.ExtensionManagement
@@ -54,10 +56,16 @@ namespace RobotStudio.API.Internal.ExtensionManagement
 		public PackageDocument Manual { get { return Documents.FirstOrDefault(d => d.DocumentType == "Manual"); } }
 		public PackageDocument ReleaseNotes { get { return Documents.FirstOrDefault(d => d.DocumentType == "ReleaseNotes"); } }
 
-		/// <summary>Reads a package folder's manifest.</summary>
+		/// <summary>
+		/// Reads a package folder's manifest. A folder made from a product manifest (.rmf) has none:
+		/// it is named "id-version", and its products lie in its robot package folder.
+		/// </summary>
 		internal static DistributionPackage Load(string directory)
 		{
-			var root = XElement.Load(System.IO.Path.Combine(directory, ExtensionManager.ManifestName));
+			string manifest = System.IO.Path.Combine(directory, ExtensionManager.ManifestName);
+			string name = System.IO.Path.GetFileName(directory);
+			var root = File.Exists(manifest) ? XElement.Load(manifest) : new XElement("Package",
+				new XAttribute("id", name.Substring(0, name.LastIndexOf('-'))), new XAttribute("version", name.Substring(name.LastIndexOf('-') + 1)));
 			Func<string, string> full = p => System.IO.Path.Combine(directory, p ?? "");
 			var package = new DistributionPackage
 			{
@@ -82,6 +90,20 @@ namespace RobotStudio.API.Internal.ExtensionManagement
 				Name = (string)c.Attribute("name"),
 				FullPath = full((string)c.Attribute("path")),
 			}).ToList();
+			string products = RobotwarePackageComponentScanner.GetRobotPackageDirectory(directory);
+			if (System.IO.Directory.Exists(products))
+				foreach (var rmf in System.IO.Directory.GetFiles(products, "*.rmf", SearchOption.AllDirectories))
+				{
+					string guid, version;
+					RmfHelper.GetRmfInfo(rmf, out guid, out version);
+					package.Components.Add(new PackageComponent
+					{
+						Package = package,
+						ComponentType = PackageComponentType.DOTNETRobotCompilation,
+						Name = guid + "_" + version,
+						FullPath = System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(rmf), "*.rpk").FirstOrDefault() ?? rmf,
+					});
+				}
 			return package;
 		}
 
@@ -102,7 +124,8 @@ namespace RobotStudio.API.Internal.ExtensionManagement
 		/// <summary>The folder installed packages live in.</summary>
 		public string PerMachineLocation { get { return Path.Combine(AppConfiguration.LocalAppDataDirectory, "Packages"); } }
 
-		public IEnumerable<DistributionPackage> Packages { get { return _packages; } }
+		/// <summary>A snapshot: later installs and uninstalls leave it as it is.</summary>
+		public IEnumerable<DistributionPackage> Packages { get { return _packages.ToArray(); } }
 
 		/// <summary>Of each package id, the highest version.</summary>
 		public IEnumerable<DistributionPackage> PackagesLatestVersion
@@ -115,7 +138,10 @@ namespace RobotStudio.API.Internal.ExtensionManagement
 			return _packages.Where(p => !p.IsDeleted).SelectMany(p => p.Components).Where(c => c.ComponentType == type);
 		}
 
-		/// <summary>Reads the package folders again; folders marked for removal are deleted first.</summary>
+		/// <summary>
+		/// Reads the package folders again; folders marked for removal are deleted first. A package
+		/// read before stays the same object, so snapshots can be compared.
+		/// </summary>
 		public void UpdatePackages()
 		{
 			var packages = new List<DistributionPackage>();
@@ -125,8 +151,8 @@ namespace RobotStudio.API.Internal.ExtensionManagement
 				{
 					if (File.Exists(Path.Combine(dir, DeletedMark)) && TryDelete(dir))
 						continue;
-					if (File.Exists(Path.Combine(dir, ManifestName)))
-						packages.Add(DistributionPackage.Load(dir));
+					if (File.Exists(Path.Combine(dir, ManifestName)) || Directory.Exists(RobotwarePackageComponentScanner.GetRobotPackageDirectory(dir)))
+						packages.Add(_packages.FirstOrDefault(p => p.Directory == dir) ?? DistributionPackage.Load(dir));
 				}
 			}
 			_packages = packages;
