@@ -88,6 +88,7 @@ namespace RobotStudio.ExtensionManagement
                 "PackageUninstall",
 				"PackageOpenFolder",
                 "PowerPacActivateOnStartup",
+                "LocateAddin",
 				"PackageViewDocumentation",
 				"PackageViewInformation",
 				"PackageViewReleaseNotes",
