@@ -14,7 +14,7 @@ using Xunit;
 namespace RobotStudio.Tests
 {
 	/// <summary>Add-ins and packages placed in the user's folders before the program starts.</summary>
-	public class AddinTests
+	public class AddinTests : ProgramScript
 	{
 		/// <summary>The test add-in: a general add-in through AddinMain, a PowerPac through its class.</summary>
 		const string Source = @"using DRAVEVIO.Robotics.RobotStudio;
@@ -31,8 +31,6 @@ public class Sample : HostedAddInBase
 	}
 	protected override bool OnActivate() { Logger.AddMessage(Name + "" activated""); return true; }
 }";
-
-		static void Record(string name, object value) { AppDomain.CurrentDomain.SetData(name, value); }
 
 		static string Log() { return string.Join("\n", Logger.GetMessages().Select(m => m.Text)); }
 
@@ -90,11 +88,6 @@ public class Sample : HostedAddInBase
 		}
 
 		/// <summary>A later start: no activation wizard.</summary>
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
-		}
-
 		static void DefaultPowerPac()
 		{
 			StoreLicenceStatus();

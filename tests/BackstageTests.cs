@@ -19,26 +19,14 @@ using Xunit;
 namespace RobotStudio.Tests
 {
 	/// <summary>The backstage pages, opened from the application menu of the running program.</summary>
-	public class BackstageTests
+	public class BackstageTests : ProgramScript
 	{
-		static void Record(string name, object value) { AppDomain.CurrentDomain.SetData(name, value); }
-
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
-		}
-
 		static Control Page(string id) { return CommandBarCustomControl.FromID(id).Control; }
 
 		static void Show(string id)
 		{
 			UIEnvironment.BackstageVisible = true;
 			UIEnvironment.ApplicationMenu.ActiveBackstageControl = CommandBarCustomControl.FromID(id);
-		}
-
-		static IEnumerable<T> All<T>(Control root) where T : Control
-		{
-			return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All<Control>(c))).OfType<T>();
 		}
 
 		static List<BackstageCommandListItem> Items(BackstageCommandList list)

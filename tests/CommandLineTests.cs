@@ -10,15 +10,8 @@ using Xunit;
 
 namespace RobotStudio.Tests
 {
-	public class CommandLineTests
+	public class CommandLineTests : ProgramScript
 	{
-		static void Record(string name, object value) { AppDomain.CurrentDomain.SetData(name, value); }
-
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
-		}
-
 		static bool RecordOpenedFile(int idle)
 		{
 			Record("opened", (Window.ActiveWindow as FileTextEditorWindow)?.FilePath);

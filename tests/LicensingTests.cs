@@ -18,15 +18,9 @@ namespace RobotStudio.Tests
 	/// The activation wizard that the first start opens, and the licence list, driven on the
 	/// program's idle events against the licensing stand-ins, which refuse.
 	/// </summary>
-	public class LicensingTests
+	public class LicensingTests : ProgramScript
 	{
 		const string Key = "ABCDE-FHJKL-MNPRS-TUVWX-YZ234";
-
-		static bool Record(string name, object value)
-		{
-			AppDomain.CurrentDomain.SetData(name, value);
-			return true;
-		}
 
 		static int _step;
 
@@ -266,11 +260,6 @@ namespace RobotStudio.Tests
 			Assert.False((bool)second.GetData("tray"));
 			Assert.Equal(MainResource.ServerIsOffline, second.GetData("commuter"));
 			Assert.True((bool)second.GetData("logged"));
-		}
-
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
 		}
 
 		static string[] Rows()

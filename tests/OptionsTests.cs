@@ -10,16 +10,9 @@ using Xunit;
 
 namespace RobotStudio.Tests
 {
-	public class OptionsTests
+	public class OptionsTests : ProgramScript
 	{
-		static void Record(string name, object value) { AppDomain.CurrentDomain.SetData(name, value); }
-
 		static T Find<T>(Control parent, string name) where T : Control { return (T)parent.Controls.Find(name, true).Single(); }
-
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
-		}
 
 		static void RecordShell(string run)
 		{

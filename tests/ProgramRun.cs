@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -77,7 +78,7 @@ namespace RobotStudio.Tests
 			var name = (string)AppDomain.CurrentDomain.GetData(key);
 			if (name == null)
 				return true;
-			return Type.GetType((string)AppDomain.CurrentDomain.GetData("script")).GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
+			return Type.GetType((string)AppDomain.CurrentDomain.GetData("script")).GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy).Invoke(null, args);
 		}
 
 		static bool _done;
@@ -118,6 +119,29 @@ namespace RobotStudio.Tests
 		{
 			var program = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "RobotStudio").GetType("RobotStudio.Program");
 			return program.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		}
+	}
+
+	/// <summary>The base of the test scripts: what their step methods share.</summary>
+	public abstract class ProgramScript
+	{
+		/// <summary>Hands a result back to the test (the domain's data); true, so that steps can chain it.</summary>
+		protected static bool Record(string name, object value)
+		{
+			AppDomain.CurrentDomain.SetData(name, value);
+			return true;
+		}
+
+		/// <summary>A before method: a licence status stored as by an earlier start, so the wizard does not open.</summary>
+		protected static void StoreLicenceStatus()
+		{
+			DRAVEVIO.Robotics.RobotStudio.Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
+		}
+
+		/// <summary>The controls below a control, at any depth, of a type.</summary>
+		protected static IEnumerable<T> All<T>(Control root) where T : Control
+		{
+			return root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All<Control>(c))).OfType<T>();
 		}
 	}
 }

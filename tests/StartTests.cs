@@ -8,15 +8,8 @@ using Xunit;
 
 namespace RobotStudio.Tests
 {
-	public class StartTests
+	public class StartTests : ProgramScript
 	{
-		static void Record(string name, object value) { AppDomain.CurrentDomain.SetData(name, value); }
-
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
-		}
-
 		static bool HideElementBrowser(int idle)
 		{
 			UIEnvironment.Windows["ElementBrowser"].Visible = false;

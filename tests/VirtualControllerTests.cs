@@ -12,13 +12,8 @@ namespace RobotStudio.Tests
 	/// The clean-up of local virtual controllers at start: a system folder in the data folder and a
 	/// process named RobVC, a copy of sleep that the test starts and ends.
 	/// </summary>
-	public class VirtualControllerTests
+	public class VirtualControllerTests : ProgramScript
 	{
-		static void StoreLicenceStatus()
-		{
-			Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
-		}
-
 		static void StoreLicenceStatusAndWarningOff()
 		{
 			StoreLicenceStatus();
