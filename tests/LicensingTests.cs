@@ -40,11 +40,6 @@ namespace RobotStudio.Tests
 			return false;
 		}
 
-		static Form OpenForm(string typeName)
-		{
-			return Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == typeName);
-		}
-
 		static Control Find(string name, string form = "ActivationWizard")
 		{
 			return OpenForm(form).Controls.Find(name, true).FirstOrDefault();

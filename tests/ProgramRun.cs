@@ -138,6 +138,12 @@ namespace RobotStudio.Tests
 			DRAVEVIO.Robotics.RobotStudio.Options.SetValue("RobotStudio", "Global.LastLicenseStatus", 0);
 		}
 
+		/// <summary>The newest open form of a type (by its type's name); null when none is open.</summary>
+		protected static Form OpenForm(string typeName)
+		{
+			return Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == typeName);
+		}
+
 		/// <summary>The controls below a control, at any depth, of a type.</summary>
 		protected static IEnumerable<T> All<T>(Control root) where T : Control
 		{
