@@ -119,8 +119,8 @@ namespace ValleTia.OutputWindow
 			}
 			set
 			{
-				string caption = Logger.CategoryCaptions[ (string)value ];
-				if( value != null )
+				string caption;
+				if( value != null && Logger.CategoryCaptions.TryGetValue( value, out caption ) )
 				{
 					// Assigning SelectedItem raises SelectedIndexChanged, which rebuilds the whole
 					// list for the new category.
