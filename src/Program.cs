@@ -78,7 +78,14 @@ namespace RobotStudio
 			// system UI culture.
 			if(Control.ModifierKeys != Keys.Control)
 			{
-				CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(DRAVEVIO.Robotics.RobotStudio.Options.Language);
+				// A culture the runtime does not know keeps the system UI culture too.
+				try
+				{
+					CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(DRAVEVIO.Robotics.RobotStudio.Options.Language);
+				}
+				catch(CultureNotFoundException)
+				{
+				}
 			}
 
 			// WPF setup: FrameworkElement.Language default uses XmlLanguage and for that we need the culture.
