@@ -97,6 +97,7 @@ private void InitializeComponent()
             resources.ApplyResources(this.checkBoxDocMultiLine, "checkBoxDocMultiLine");
             this.checkBoxDocMultiLine.Name = "checkBoxDocMultiLine";
             this.checkBoxDocMultiLine.UseVisualStyleBackColor = true;
+            this.checkBoxDocMultiLine.CheckedChanged += new System.EventHandler(this.checkBoxDocMultiLine_CheckedChanged);
             // 
             // label3
             // 

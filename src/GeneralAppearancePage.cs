@@ -151,6 +151,11 @@ namespace RobotStudio
 			this.modified = true;
 		}
 
+		private void checkBoxDocMultiLine_CheckedChanged(object sender, EventArgs e)
+		{
+			this.modified = true;
+		}
+
 		private void tbZoom_ValueChanged(object sender, EventArgs e)
 		{
 			this.modified = true;

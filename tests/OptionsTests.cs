@@ -57,6 +57,12 @@ namespace RobotStudio.Tests
 			return false;
 		}
 
+		/// <summary>A language chosen on the Appearance page that Mono has no culture for.</summary>
+		static void StoreSpanish()
+		{
+			Options.Language = "es-ES_tradnl";
+		}
+
 		static bool RecordRestart(int idle)
 		{
 			RecordShell("restart");
@@ -82,6 +88,9 @@ namespace RobotStudio.Tests
 			Assert.Equal(1.5, second.GetData("restartzoom"));
 			Assert.Equal("Unit.meter 4", second.GetData("restartunit"));
 			Assert.Equal("de-DE", second.GetData("culture"));
+
+			var third = ProgramRun.Run(data, typeof(OptionsTests), nameof(StoreSpanish), nameof(RecordRestart));
+			Assert.NotNull(third.GetData("culture"));
 		}
 
 		static bool ChangeUnits(int idle)
@@ -229,6 +238,8 @@ namespace RobotStudio.Tests
 			Record("theme", UIEnvironment.VisualStyle.Theme.ToString());
 			Record("users", string.Join(",", AppConfiguration.GetMRUList("UASUsers")) + " " + File.Exists(Path.Combine(AppConfiguration.LocalAppDataDirectory, "uasusers.xml")));
 			var page = new GeneralAppearancePage();
+			Find<CheckBox>(page, "checkBoxDocMultiLine").Checked ^= true;
+			Record("groupModified", page.Modified);
 			var language = Find<ComboBox>(page, "comboBoxAppLanguage");
 			language.SelectedItem = "English";
 			page.Apply();
@@ -249,6 +260,7 @@ namespace RobotStudio.Tests
 
 			Assert.Equal("Silver", run.GetData("theme"));
 			Assert.Equal("Operator,Service False", run.GetData("users"));
+			Assert.True((bool)run.GetData("groupModified"));
 			Assert.False((bool)run.GetData("sameLanguageRestart"));
 			Assert.True((bool)run.GetData("restart"));
 			Assert.Equal("fr-FR", run.GetData("language"));
