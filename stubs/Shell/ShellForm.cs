@@ -77,9 +77,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 				return new ToolStripItem[0];
 			ToolStripItem item = inMenu ? (ToolStripItem)new ToolStripMenuItem(button.ToString()) : new ToolStripButton(button.ToString());
 			item.Image = button.Image;
-			item.ToolTipText = button.HelpText;
 			item.Click += (s, e) => UIEnvironment.RunCommand(button);
-			item.MouseEnter += (s, e) => item.ToolTipText = ToolTip(button, item.Enabled);
 			Refresh(item, button);
 			if (!inMenu)
 				Shown.Add(new KeyValuePair<ToolStripItem, CommandBarButton>(item, button));
@@ -100,6 +98,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 			bool enabled, isChecked;
 			EventDispatcher.UpdateState(button, out enabled, out isChecked);
 			item.Enabled = enabled;
+			item.ToolTipText = ToolTip(button, enabled);
 			var check = item as ToolStripButton;
 			if (check != null)
 				check.Checked = isChecked;
@@ -291,7 +290,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Environment
 		void ShowBackstage()
 		{
 			_backstage.Visible = UIEnvironment.BackstageVisible;
-			if (_backstage.Visible)
+			if (UIEnvironment.BackstageVisible)
 			{
 				_backstage.BringToFront();
 				ShowBackstagePage();
