@@ -110,7 +110,7 @@ namespace DRAVEVIO.Robotics.RobotStudio
 		}
 
 		/// <summary>The licence store: nothing installs into it, so it stays empty; only a test's own call adds to it.</summary>
-		public static readonly List<LicenseInformation> Installed = new List<LicenseInformation>();
+		internal static readonly List<LicenseInformation> Installed = new List<LicenseInformation>();
 
 		public static LicenseInformation[] GetInstalledLicenses()
 		{
