@@ -210,10 +210,13 @@ public class Sample : HostedAddInBase
 			Assert.True((bool)run.GetData("uninstalled"));
 		}
 
+		static int _imports;
+
 		static bool ImportTwice(int idle)
 		{
 			var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-			Action import = () => PackageHelper.Install(Path.Combine(AppConfiguration.LocalAppDataDirectory, "Robot", "product.rmf"));
+			// Counted once Install returns, so the step ends outside the message box's modal loop.
+			Action import = () => { PackageHelper.Install(Path.Combine(AppConfiguration.LocalAppDataDirectory, "Robot", "product.rmf")); _imports++; };
 			if (idle == 0)
 			{
 				_timer = new Timer { Interval = 50, Enabled = true };
@@ -224,7 +227,7 @@ public class Sample : HostedAddInBase
 				Record("refused", box.Text + "," + ExtensionManager.Instance.Packages.Count());
 				box.DialogResult = DialogResult.OK;
 			}
-			else if (AppDomain.CurrentDomain.GetData("refused") != null)
+			else if (_imports == 2)
 				return true;
 			else if (AppDomain.CurrentDomain.GetData("imported") == null && Log().Contains("imported"))
 			{
