@@ -201,7 +201,9 @@ namespace RobotStudio.Tests
 				() => Press("< Back"),
 				() => Choose("radioButtonInstall") && Press("Next >"),
 				() => Type("textBoxLicFile", request) && Press("Next >"),
-				() => OnPage("pageActivateFailed") && Record("failure", Find("textBoxActivationErrorInfo").Text) && Press("Finish"));
+				() => OnPage("pageActivateFailed") && Record("failure", Find("textBoxActivationErrorInfo").Text) && Press("< Back"),
+				() => Press("Next >"),
+				() => OnPage("pageSelectLicFile") && Record("nextOnReturn", WizardButton("Next >").Enabled) && Press("Cancel"));
 		}
 
 		[Fact]
@@ -214,6 +216,7 @@ namespace RobotStudio.Tests
 			Assert.True((bool)run.GetData("finishAfterSave"));
 			Assert.Equal(Key, XElement.Load(Path.Combine(data, "request.licreqx")).Attribute("key").Value);
 			Assert.Equal("The licence data is not valid.", run.GetData("failure"));
+			Assert.True((bool)run.GetData("nextOnReturn"));
 		}
 
 		static bool SetServer(int idle)

@@ -400,8 +400,8 @@ namespace RobotStudio.Licensing
       }
       else if (newPage == pageSelectLicFile)
       {
-        // textBoxLicFile_TextChanged enables Next once the path names an existing file.
-        advancedWizard.NextButtonEnabled = false;
+        // Next is on while the path names an existing file; textBoxLicFile_TextChanged keeps it so.
+        advancedWizard.NextButtonEnabled = File.Exists(textBoxLicFile.Text);
       }
       else if (newPage == pageInstallingLicense)
       {
