@@ -773,7 +773,7 @@ namespace RobotStudio.Licensing
         advancedWizard.FinishButtonEnabled = true;
       }
 
-      labelCheckin.Enabled = radioButtonCheckin.Enabled;
+      labelCheckin.Enabled = radioButtonCheckin.Checked;
     }
 
     private void numericUpDownDays_ValueChanged(object sender, EventArgs e)
