@@ -66,7 +66,7 @@ namespace RobotStudio.Licensing
 
         /// <summary>
         /// Decides whether to go on to activation. A plain connect failure is not fatal: it
-        /// switches to proxy discovery through the standard WPAD location. Any other error, a
+        /// switches to WPAD proxy auto-discovery. Any other error, a
         /// cancel, or a reply without "wsdl" ends the attempt.
         /// </summary>
         void wcConnTest_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -285,8 +285,7 @@ namespace RobotStudio.Licensing
     /// Utility class to find possible Proxy servers to use when connecting to RobotStudio Online Services. 
     /// This utility class searches for possible proxies in the following order:
     /// 1. WPAD Auto discovery
-    /// 2. WPAD Auto discovery using a standard WPAD url "http://wpad/wpad.dat"
-    /// 3. Configured IE Proxy
+    /// 2. Configured IE Proxy
     /// </summary>
     static class ProxyDiscovery
     {
@@ -456,9 +455,9 @@ namespace RobotStudio.Licensing
         public static WebProxy GetWebProxyUsingStandardWpadUrl(string url)
         {
             WebProxy proxy = null;
-            // Same fallback order as GetWebProxy, but the script is fetched from the fixed
-            // well-known WPAD host instead of being auto-detected.
-            ProxyInfo info = GetAutoProxyUrls(url, "http://wpad/wpad.dat");
+            // Same fallback order as GetWebProxy: the script is auto-detected (DHCP, DNS), not fetched
+            // from the unqualified host "wpad", which any machine on the local network can answer for.
+            ProxyInfo info = GetAutoProxyUrls(url);
             // Perform proxy auto discovery
             if (info.ProxyUrls != null && info.ProxyUrls.Length > 0)
             {
