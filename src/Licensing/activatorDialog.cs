@@ -131,8 +131,7 @@ namespace RobotStudio.Licensing
                 }
                 catch (Exception ex)
                 {
-                    // The timer is left running on this path, so a later Tick can raise Fail a
-                    // second time.
+                    m_timeoutTimer.Stop();
                     m_activating = false;
                     m_errorInfo = "Online activation failed:\r\n";
                     m_errorInfo += ex.ToString();
