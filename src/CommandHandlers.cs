@@ -1260,7 +1260,7 @@ namespace RobotStudio
           //Replace any TAB and CR characters with a single space
           helpText = helpText.Replace('\t', ' ').Replace(Environment.NewLine, " ");
         }
-        wr.WriteLine(id + "\t" + ctrl.Caption.Replace("&", "") + "\t" + helpText + "\t" + typeName);
+        wr.WriteLine(id + "\t" + (ctrl.Caption ?? "").Replace("&", "") + "\t" + helpText + "\t" + typeName);
       }
     }
     #endregion
