@@ -75,7 +75,8 @@ namespace RobotStudio
 
 		private static void cmd_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)
 		{
-			e.Enabled = true;
+			// Without the CaptureAll option there is nothing to capture until a document window is open.
+			e.Enabled = (bool)Options.GetValue("RobotStudio", "ScreenShot.CaptureAll") || DocumentWindow.ActiveDocumentWindow != null;
 		}
 
 		private static void cmd_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
@@ -87,8 +88,8 @@ namespace RobotStudio
 			}
 			else
 			{
-				// Without the CaptureAll option only the active document window is captured; this
-				// expects one to exist.
+				// Without the CaptureAll option only the active document window is captured; the
+				// command is disabled while there is none.
 				handleSS = DocumentWindow.ActiveDocumentWindow.Control.Handle;
 			}
 			// The window is invalidated and messages pumped, then a 500 ms pause, so the capture
@@ -148,6 +149,7 @@ namespace RobotStudio
 					Logger.AddMessage(new ExceptionLogMessage(string.Format(MainResource.SCREENSHOT_FAIL, path), ex));
 				}
 			}
+			img.Dispose();
 		}
 
 		private static Image CaptureWindow(IntPtr handle)
