@@ -123,7 +123,11 @@ namespace ValleTia.OutputWindow
 				if( value != null && Logger.CategoryCaptions.TryGetValue( value, out caption ) )
 				{
 					// Assigning SelectedItem raises SelectedIndexChanged, which rebuilds the whole
-					// list for the new category.
+					// list for the new category. A caption the drop-down has not listed yet is
+					// added first, or the assignment would not find it.
+					if( !comboBox1.Items.Contains( caption ) ) {
+						comboBox1.Items.Add( caption );
+					}
 					comboBox1.SelectedItem = caption;
 				} 
 			}
@@ -598,8 +602,8 @@ namespace ValleTia.OutputWindow
         private void comboBox1_DropDown( object sender, EventArgs e ) {
             // The logger can add new categories during execution
             foreach( string item in Logger.CategoryCaptions.Values ) {
-                // Captions are only added here, never removed, so categories stay listed after
-                // they go unused.
+                // Captions are only added (here and in SelectedCategory), never removed, so
+                // categories stay listed after they go unused.
                 if( !this.comboBox1.Items.Contains( item ) ) {
                     this.comboBox1.Items.Add( item );
                 }
