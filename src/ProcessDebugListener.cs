@@ -89,6 +89,7 @@ namespace RobotStudio
 			_ackEvent = CreateEvent(ref sa, false, false, "Global\\DBWIN_BUFFER_READY");
 			_readyEvent = CreateEvent(ref sa, false, false, "Global\\DBWIN_DATA_READY");
 			_fileMapping = CreateFileMapping((IntPtr)(-1), ref sa, FileMapProtection.PageReadWrite, 0, 4096, "Global\\DBWIN_BUFFER");
+			Marshal.FreeHGlobal(sa.lpSecurityDescriptor);
 			if (_fileMapping.ToInt32() == 0)
 			{
 				Logger.AddMessage("DEBUG: FileMapping=0");
@@ -107,8 +108,13 @@ namespace RobotStudio
 		private static void StopInternal()
 		{
 			_abort = true;
+			// Wakes the listener from its wait, so it sees the abort flag before the handles close.
+			SetEvent(_readyEvent);
+			_listenThread?.Join();
 			CloseHandle(_ackEvent);
 			CloseHandle(_readyEvent);
+			UnmapViewOfFile(_sharedMem);
+			CloseHandle(_fileMapping);
 		}
 
 		private static void ThreadMain()
@@ -128,7 +134,7 @@ namespace RobotStudio
 
 					uint ret = WaitForSingleObject(_readyEvent, uint.MaxValue);
 
-					if (ret == WAIT_OBJECT_0)
+					if (ret == WAIT_OBJECT_0 && !_abort)
 					{
 						IntPtr shPidPtr = _sharedMem;
 						int shPid = Marshal.ReadInt32(shPidPtr);
@@ -142,8 +148,9 @@ namespace RobotStudio
 					}
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				_syncCtx?.Post(_ => Logger.AddMessage(new ExceptionLogMessage("ProcessDebugListener stopped", ex)), null);
 			}
 		}
 
@@ -177,6 +184,9 @@ namespace RobotStudio
 
 		[DllImport("kernel32.dll", SetLastError = true)]
 		static extern IntPtr MapViewOfFile(IntPtr hFileMappingObject, uint dwDesiredAccess, uint dwFileOffsetHigh, uint dwFileOffsetLow, uint dwNumberOfBytesToMap);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		static extern bool UnmapViewOfFile(IntPtr lpBaseAddress);
 
 		[DllImport("kernel32.dll", SetLastError = true)]
 		static extern bool CloseHandle(IntPtr hHandle);
