@@ -146,6 +146,7 @@ namespace RobotStudio
 			dlg.OwnerWindowHandle = UIEnvironment.MainWindow.Handle;
 
 			var diagResult = dlg.Show();
+			dlg.Dispose();
 		}
 	}
 }

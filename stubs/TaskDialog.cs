@@ -32,7 +32,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 		internal void PerformClick() { Click?.Invoke(this, EventArgs.Empty); }
 	}
 
-	public class TaskDialog
+	public class TaskDialog : IDisposable
 	{
 		Form _form;
 		TaskDialogResult _result = TaskDialogResult.None;
@@ -52,6 +52,9 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 		public IntPtr OwnerWindowHandle { get; set; }
 
 		public event EventHandler<TaskDialogHyperlinkClickedEventArgs> HyperlinkClick;
+
+		/// <summary>Show disposes its form, so there is nothing left to release.</summary>
+		public void Dispose() { }
 
 		/// <summary>Closes the dialog from a command link's handler.</summary>
 		public void Close()
