@@ -60,8 +60,8 @@ namespace RobotStudio
 			var lang = idToString.FirstOrDefault(kvp => kvp.Value == comboBoxAppLanguage.SelectedItem as string);
 			// With no item selected, FirstOrDefault returns a pair with a null key and the
 			// language is left unchanged. A restart is requested only when the id actually
-			// differs.
-			if (!string.IsNullOrEmpty(lang.Key) && lang.Key != DRAVEVIO.Robotics.RobotStudio.Options.Language)
+			// differs, other than in case.
+			if (!string.IsNullOrEmpty(lang.Key) && !string.Equals(lang.Key, DRAVEVIO.Robotics.RobotStudio.Options.Language, StringComparison.OrdinalIgnoreCase))
 			{
 				DRAVEVIO.Robotics.RobotStudio.Options.Language = lang.Key;
 				DRAVEVIO.Robotics.RobotStudio.Options.RestartRequired = true;
