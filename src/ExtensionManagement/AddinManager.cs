@@ -296,11 +296,12 @@ namespace RobotStudio.ExtensionManagement
                 numOfSymbols = peFileReader.ReadUInt32();
                 OptHeaderSize = peFileReader.ReadUInt16();
                 Characteristics = peFileReader.ReadUInt16();
-                // After the 20-byte COFF header, skipping 96 bytes of the optional header lands on
-                // the data directory table, which is where it sits in a 32-bit (PE32) optional
-                // header. Positions are cast to ushort, so a header past 65535 bytes overflows and
-                // the method returns false.
-                ushort ptrtooptheader = Convert.ToUInt16(Convert.ToUInt16(binFile.Position) + 96);
+                // The optional header follows the 20-byte COFF header. Its data directory table
+                // starts 96 bytes in for a 32-bit (PE32) image and 112 bytes in for a 64-bit
+                // (PE32+, magic 0x20b) one, whose image base and stack and heap sizes are wider.
+                // The position is taken before the magic is read. Positions are cast to ushort,
+                // so a header past 65535 bytes overflows and the method returns false.
+                ushort ptrtooptheader = Convert.ToUInt16(Convert.ToUInt16(binFile.Position) + (peFileReader.ReadUInt16() == 0x20b ? 112 : 96));
 
                 binFile.Position = ptrtooptheader;
                 // Reads 15 directory entries as (address, size) pairs; index 15 of the arrays is
