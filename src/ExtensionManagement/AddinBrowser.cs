@@ -144,7 +144,7 @@ namespace RobotStudio.ExtensionManagement
 						e.Enabled = !selPackage.IsDeleted && selPackage.Manual != null;
 						break;
 					case "PackageViewInformation":
-						e.Enabled = !selPackage.IsDeleted && selPackage.Manual != null;
+						e.Enabled = !selPackage.IsDeleted && selPackage.Information != null;
 						break;
 					case "PackageViewReleaseNotes":
 						e.Enabled = !selPackage.IsDeleted && selPackage.ReleaseNotes != null;
