@@ -100,7 +100,8 @@ namespace RobotStudio.ExtensionManagement
                 if (_onlyShowInstallable != value)
                 {
                     _onlyShowInstallable = value;
-                    // Changing the filter rebuilds every category list from Packages.
+                    // Changing the filter rebuilds every category list but the search results
+                    // from Packages.
                     UpdateCategoryLists();
                 }
             }
@@ -158,8 +159,10 @@ namespace RobotStudio.ExtensionManagement
 
         private void UpdateCategoryLists()
         {
+            // The search results ignore the filter, so they are kept as they are.
             foreach (var c in this.Categories)
-                c.Packages.Clear();
+                if (c != _searchCategory)
+                    c.Packages.Clear();
 
             foreach (var p in this.Packages)
             {
