@@ -189,9 +189,19 @@ namespace RobotStudio.ExtensionManagement
 
             try
             {
-                // Awaited first so the service documents land in their categories before the
-                // browse results start arriving.
-                await GetDocumentsFromRobotStudioServices();
+                try
+                {
+                    // Awaited first so the service documents land in their categories before the
+                    // browse results start arriving.
+                    await GetDocumentsFromRobotStudioServices();
+                }
+                catch
+                {
+                    // A failed service download marks the still-empty categories as having no
+                    // connection; the package sources below are browsed all the same.
+                    foreach (var cat in this.Categories.Where(c => c.Packages.Count == 0))
+                        cat.NoConnectionVisibility = Visibility.Visible;
+                }
 
                 RobotAppsDocumentProvider robotAppsProvider = new RobotAppsDocumentProvider(
                     "ExtensionManagerRobotAppsProvider",
@@ -216,8 +226,7 @@ namespace RobotStudio.ExtensionManagement
             }
             catch
             {
-                // Any failure, including one from the service download, marks every still-empty
-                // category as having no connection.
+                // Any other failure marks every still-empty category as having no connection.
                 foreach(var cat in this.Categories)
                 {
                     if (cat.Packages.Count == 0)
