@@ -415,13 +415,18 @@ namespace RobotStudio.ExtensionManagement
                 bitmap = new Bitmap(image);
 
             var hBitmap = bitmap.GetHbitmap();
+            if (bitmap != image)
+                bitmap.Dispose();
 
-            var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
-                IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-
-            DeleteObject(hBitmap);
-
-            return bitmapSource;
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                    IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
 
