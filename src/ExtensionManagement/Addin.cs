@@ -145,7 +145,7 @@ namespace RobotStudio.ExtensionManagement
           {
             Options.SetValue("RobotStudio", "PowerPac.AutoStart", AssemblyPath);
           }
-          else
+          else if (AutoLoad)
           {
             Options.RemoveKey("RobotStudio", "PowerPac.AutoStart");
           }
