@@ -112,11 +112,12 @@ namespace RobotStudio.ExtensionManagement
 
             if (addIn != null)
             {
-                // This only logs: activation still goes on, and a null HostedAddIn then throws,
-                // which is caught and routed to OnLoadException.
+                // With no hosted add-in there is nothing to activate: the failure is logged and
+                // no PowerPac is active.
                 if (addIn.HostedAddIn == null || addIn.AddInType != AddInType.PowerPac)
                 {
                     Logger.AddMessage(new LogMessage(string.Format(MainResource.FailedToActivatePPP, addIn.DisplayName), LogMessageSeverity.Error));
+                    return;
                 }
 
                 try
