@@ -454,8 +454,8 @@ namespace RobotStudio.ExtensionManagement
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
                 readerSettings.NameTable = new NameTable();
                 //Load the xsd
-                XmlTextReader xsdReader = new XmlTextReader(Path.Combine(AppConfiguration.DataDirectory, "Schemas\\RobotStudioAddin.xsd"));
-                readerSettings.Schemas.Add("urn:abb-robotics-robotstudio-addin", xsdReader);
+                using (XmlTextReader xsdReader = new XmlTextReader(Path.Combine(AppConfiguration.DataDirectory, "Schemas\\RobotStudioAddin.xsd")))
+                    readerSettings.Schemas.Add("urn:abb-robotics-robotstudio-addin", xsdReader);
                 readerSettings.ValidationType = ValidationType.Schema;
 
 
@@ -468,7 +468,8 @@ namespace RobotStudio.ExtensionManagement
 
                 //Parse the document
                 XmlDocument doc = new XmlDocument();
-                doc.Load(XmlReader.Create(rsaddinPath, readerSettings, xmlContext));
+                using (XmlReader reader = XmlReader.Create(rsaddinPath, readerSettings, xmlContext))
+                    doc.Load(reader);
 
                 //Create traversel context (use same namespaces so we do not have to mess with another namespace variable)
                 nsManager.AddNamespace("ns", "urn:abb-robotics-robotstudio-addin");
