@@ -112,11 +112,12 @@ namespace RobotStudio.ExtensionManagement
 
             if (addIn != null)
             {
-                // This only logs: activation still goes on, and a null HostedAddIn then throws,
-                // which is caught and routed to OnLoadException.
+                // With no hosted add-in there is nothing to activate: the failure is logged and
+                // no PowerPac is active.
                 if (addIn.HostedAddIn == null || addIn.AddInType != AddInType.PowerPac)
                 {
                     Logger.AddMessage(new LogMessage(string.Format(MainResource.FailedToActivatePPP, addIn.DisplayName), LogMessageSeverity.Error));
+                    return;
                 }
 
                 try
@@ -296,11 +297,12 @@ namespace RobotStudio.ExtensionManagement
                 numOfSymbols = peFileReader.ReadUInt32();
                 OptHeaderSize = peFileReader.ReadUInt16();
                 Characteristics = peFileReader.ReadUInt16();
-                // After the 20-byte COFF header, skipping 96 bytes of the optional header lands on
-                // the data directory table, which is where it sits in a 32-bit (PE32) optional
-                // header. Positions are cast to ushort, so a header past 65535 bytes overflows and
-                // the method returns false.
-                ushort ptrtooptheader = Convert.ToUInt16(Convert.ToUInt16(binFile.Position) + 96);
+                // The optional header follows the 20-byte COFF header. Its data directory table
+                // starts 96 bytes in for a 32-bit (PE32) image and 112 bytes in for a 64-bit
+                // (PE32+, magic 0x20b) one, whose image base and stack and heap sizes are wider.
+                // The position is taken before the magic is read. Positions are cast to ushort,
+                // so a header past 65535 bytes overflows and the method returns false.
+                ushort ptrtooptheader = Convert.ToUInt16(Convert.ToUInt16(binFile.Position) + (peFileReader.ReadUInt16() == 0x20b ? 112 : 96));
 
                 binFile.Position = ptrtooptheader;
                 // Reads 15 directory entries as (address, size) pairs; index 15 of the arrays is
@@ -452,8 +454,8 @@ namespace RobotStudio.ExtensionManagement
                 XmlReaderSettings readerSettings = new XmlReaderSettings();
                 readerSettings.NameTable = new NameTable();
                 //Load the xsd
-                XmlTextReader xsdReader = new XmlTextReader(Path.Combine(AppConfiguration.DataDirectory, "Schemas\\RobotStudioAddin.xsd"));
-                readerSettings.Schemas.Add("urn:abb-robotics-robotstudio-addin", xsdReader);
+                using (XmlTextReader xsdReader = new XmlTextReader(Path.Combine(AppConfiguration.DataDirectory, "Schemas\\RobotStudioAddin.xsd")))
+                    readerSettings.Schemas.Add("urn:abb-robotics-robotstudio-addin", xsdReader);
                 readerSettings.ValidationType = ValidationType.Schema;
 
 
@@ -466,7 +468,8 @@ namespace RobotStudio.ExtensionManagement
 
                 //Parse the document
                 XmlDocument doc = new XmlDocument();
-                doc.Load(XmlReader.Create(rsaddinPath, readerSettings, xmlContext));
+                using (XmlReader reader = XmlReader.Create(rsaddinPath, readerSettings, xmlContext))
+                    doc.Load(reader);
 
                 //Create traversel context (use same namespaces so we do not have to mess with another namespace variable)
                 nsManager.AddNamespace("ns", "urn:abb-robotics-robotstudio-addin");

@@ -100,7 +100,8 @@ namespace RobotStudio.ExtensionManagement
                 if (_onlyShowInstallable != value)
                 {
                     _onlyShowInstallable = value;
-                    // Changing the filter rebuilds every category list from Packages.
+                    // Changing the filter rebuilds every category list but the search results
+                    // from Packages.
                     UpdateCategoryLists();
                 }
             }
@@ -158,8 +159,10 @@ namespace RobotStudio.ExtensionManagement
 
         private void UpdateCategoryLists()
         {
+            // The search results ignore the filter, so they are kept as they are.
             foreach (var c in this.Categories)
-                c.Packages.Clear();
+                if (c != _searchCategory)
+                    c.Packages.Clear();
 
             foreach (var p in this.Packages)
             {
@@ -186,9 +189,19 @@ namespace RobotStudio.ExtensionManagement
 
             try
             {
-                // Awaited first so the service documents land in their categories before the
-                // browse results start arriving.
-                await GetDocumentsFromRobotStudioServices();
+                try
+                {
+                    // Awaited first so the service documents land in their categories before the
+                    // browse results start arriving.
+                    await GetDocumentsFromRobotStudioServices();
+                }
+                catch
+                {
+                    // A failed service download marks the still-empty categories as having no
+                    // connection; the package sources below are browsed all the same.
+                    foreach (var cat in this.Categories.Where(c => c.Packages.Count == 0))
+                        cat.NoConnectionVisibility = Visibility.Visible;
+                }
 
                 RobotAppsDocumentProvider robotAppsProvider = new RobotAppsDocumentProvider(
                     "ExtensionManagerRobotAppsProvider",
@@ -213,8 +226,7 @@ namespace RobotStudio.ExtensionManagement
             }
             catch
             {
-                // Any failure, including one from the service download, marks every still-empty
-                // category as having no connection.
+                // Any other failure marks every still-empty category as having no connection.
                 foreach(var cat in this.Categories)
                 {
                     if (cat.Packages.Count == 0)
@@ -403,13 +415,18 @@ namespace RobotStudio.ExtensionManagement
                 bitmap = new Bitmap(image);
 
             var hBitmap = bitmap.GetHbitmap();
+            if (bitmap != image)
+                bitmap.Dispose();
 
-            var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
-                IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-
-            DeleteObject(hBitmap);
-
-            return bitmapSource;
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                    IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
 
