@@ -185,15 +185,25 @@ public class Sample : HostedAddInBase
 
 		static Timer _timer;
 		static DistributionPackage _installed;
+		static bool _inDataFolder;
 
 		static bool InstallAndUninstall(int idle)
 		{
 			var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+			var dialog = OpenForm("DialogForm");
 			if (idle == 0)
 			{
 				// Keeps idle events coming while the installation runs.
 				_timer = new Timer { Interval = 50, Enabled = true };
-				PackageHelper.Install(Path.Combine(AppConfiguration.LocalAppDataDirectory, "Sample.rspak"));
+				UIEnvironment.MainWindow.BeginInvoke(new Action(() => UIEnvironment.RunCommand(CommandBarButton.FromID("PackageInstall"))));
+			}
+			else if (dialog != null)
+			{
+				// The file dialog: to the data folder first, then the package, listed by the combined entry.
+				Record("listed", All<ListView>(dialog).Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+				All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = _inDataFolder ? "Sample.rspak" : AppConfiguration.LocalAppDataDirectory;
+				_inDataFolder = true;
+				All<Button>(dialog).First(b => b.Text == "Open").PerformClick();
 			}
 			else if (box != null)
 				box.DialogResult = DialogResult.Yes;
@@ -224,6 +234,7 @@ public class Sample : HostedAddInBase
 
 			var run = ProgramRun.Run(data, typeof(AddinTests), nameof(StoreLicenceStatus), nameof(InstallAndUninstall));
 
+			Assert.Equal("Sample.rspak", string.Join(",", ((string[])run.GetData("listed")).Where(n => File.Exists(Path.Combine(data, n)))));
 			Assert.Equal("Sample 1.0,True", run.GetData("installed"));
 			Assert.True((bool)run.GetData("uninstalled"));
 		}

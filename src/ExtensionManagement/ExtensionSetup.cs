@@ -89,8 +89,8 @@ namespace RobotStudio.ExtensionManagement
 						d.AddPlaces(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
 						// Filter order: all types, then a combined entry, then packages, then
 						// manifests. The combined entry joins the pattern part of each resource.
-						// For example, "A|*.a" and "B|*.b" give "*.a,*.b".
-						string filter = string.Join("|", Strings.Filter_AllTypes, MainResource.PackageFilesFilter.Split('|')[1] + "," + MainResource.ManifestFilesFilter.Split('|')[1],
+						// For example, "A|*.a" and "B|*.b" give "*.a;*.b".
+						string filter = string.Join("|", Strings.Filter_AllTypes, MainResource.PackageFilesFilter.Split('|')[1] + ";" + MainResource.ManifestFilesFilter.Split('|')[1],
 															MainResource.PackageFilesFilter, MainResource.ManifestFilesFilter);
 						d.SetFilter(filter);
 

@@ -128,8 +128,7 @@ namespace ValleTia.GUISupport
 		public string FileName { get { return Dialog.FileName; } }
 		public string[] FileNames { get { return Dialog.FileNames; } }
 
-		/// <summary>"Name|patterns|..."; the patterns of one entry are separated by commas or semicolons.</summary>
-		public void SetFilter(string filter) { Dialog.Filter = string.Join("|", filter.Split('|').Select((p, i) => i % 2 == 1 ? p.Replace(',', ';') : p)); }
+		public void SetFilter(string filter) { Dialog.Filter = filter; }
 
 		/// <summary>Offers a folder as a place to start from.</summary>
 		public void AddPlaces(string folder) { Dialog.CustomPlaces.Add(folder); }
