@@ -357,7 +357,8 @@ namespace RobotStudio.Tests
 		}
 
 		// Help: the help commands, the About box and the news of a feed served on this machine,
-		// then the same news from the cache while the feed is gone.
+		// then the same news from the cache while the feed is gone; the package documentation popup
+		// opens below its item in a scrolled list.
 
 		const string Feed = "<rss version=\"2.0\"><channel><title>News</title><item><title>Robots &amp;amp; cells</title>" +
 			"<pubDate>Mon, 02 Mar 2026 12:00:00 GMT</pubDate><description>&lt;p&gt;New &lt;b&gt;release&lt;/b&gt;&lt;/p&gt;</description>" +
@@ -378,6 +379,21 @@ namespace RobotStudio.Tests
 					Record("news", All<RichTextBoxEx>(page).Single(b => b.Text.Contains("Robots")).Text.Trim());
 					Record("about", All<RichTextBoxEx>(page).First().Text);
 					Record("commands", string.Join(",", Items(All<BackstageCommandList>(page).Single()).Select(i => i.Caption)));
+					UIEnvironment.MainWindow.Height = 470;
+					return true;
+				},
+				() => Until(() => All<BackstageCommandList>(Page("BackstageTabHelp")).Single().VerticalScroll.Visible),
+				() =>
+				{
+					// In the smaller window the list scrolls; the popup still opens right below its item.
+					var list = All<BackstageCommandList>(Page("BackstageTabHelp")).Single();
+					list.AutoScrollPosition = new System.Drawing.Point(0, 100);
+					var item = Item(list, "Package Documentation");
+					int y = item.Pos + list.AutoScrollPosition.Y;
+					Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, y + 2, 0));
+					var menu = (ContextMenuStrip)typeof(CommandBarPopup).GetProperty("Menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CommandBarPopup.FromID("BackstageHelpGallery"));
+					Record("popup", list.AutoScrollPosition.Y + ":" + (menu.Top - list.PointToScreen(new System.Drawing.Point(0, y + item.Height)).Y));
+					menu.Close();
 					return true;
 				});
 		}
@@ -422,6 +438,7 @@ namespace RobotStudio.Tests
 			Assert.Contains(MainResource.MachineId + " ", about);
 			Assert.Contains(MainResource.Acknowledgements, about);
 			Assert.Equal("Help Contents,Manage Licenses,Online Tutorials,Developer Center,Community,Content Sharing,Package Documentation", first.GetData("commands"));
+			Assert.Matches("^-[1-9][0-9]*:0$", (string)first.GetData("popup"));
 		}
 	}
 }

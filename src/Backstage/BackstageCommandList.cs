@@ -535,7 +535,7 @@ namespace RobotStudio.Backstage
           // and below.
           if (arrowHeight % 2 == 0) arrowHeight--;
 
-          int yArrow = arrowItem.Pos + arrowItem.Height / 2;
+          int yArrow = arrowItem.Pos + arrowItem.Height / 2 + yOffs;
           // The border is broken around the arrow tip so the arrow appears to cut into it.
           g.DrawLine(pen, gp1, new Point(xPos, yArrow-arrowHeight));
           g.DrawLine(pen, new Point(xPos, yArrow+arrowHeight), gp2);
@@ -555,8 +555,8 @@ namespace RobotStudio.Backstage
           g.DrawLine(pen, xPos, yArrow-arrowHeight, xPos-arrowHeight, yArrow);
           g.DrawLine(pen, xPos, yArrow+arrowHeight, xPos-arrowHeight, yArrow);
 
-          g.DrawLine(pen, xPos, arrowItem.Pos, xPos, yArrow-arrowHeight);
-          g.DrawLine(pen, xPos, yArrow+arrowHeight, xPos, arrowItem.Pos + arrowItem.Height);
+          g.DrawLine(pen, xPos, arrowItem.Pos + yOffs, xPos, yArrow-arrowHeight);
+          g.DrawLine(pen, xPos, yArrow+arrowHeight, xPos, arrowItem.Pos + arrowItem.Height + yOffs);
         }
         else
         {
@@ -616,8 +616,8 @@ namespace RobotStudio.Backstage
           // A gallery popup gets items as wide as the list less 20 pixels, 40 pixels high.
           gallery.GalleryItemSize = new Size(Width-20, 40);
         }
-        // The popup opens directly below the clicked item, in screen coordinates.
-        var loc = PointToScreen(new Point(0, item.Pos+item.Height));
+        // The popup opens directly below the clicked item as scrolled, in screen coordinates.
+        var loc = PointToScreen(new Point(0, item.Pos+item.Height+(AutoScroll ? AutoScrollPosition.Y : 0)));
         popup.Show(loc.X, loc.Y);
       }
     }
@@ -925,8 +925,8 @@ namespace RobotStudio.Backstage
       {
         get
         {
-          // Bounds use the layout position without the scroll offset.
-          Rectangle r = new Rectangle(0, _item.Pos, _list.Width, _item.Height);
+          // Bounds use the layout position moved by the scroll offset, as the item is drawn.
+          Rectangle r = new Rectangle(0, _item.Pos + (_list.AutoScroll ? _list.AutoScrollPosition.Y : 0), _list.Width, _item.Height);
           r.Offset(_list.PointToScreen(new Point()));
           return r;
         }
