@@ -289,7 +289,8 @@ namespace RobotStudio.Tests
 		}
 
 		// Share and Online: the start-page option opens Online first with its recent controllers,
-		// which are removed from their context menu; the Limited menu always opens on Online.
+		// which are removed from their context menu; the Limited menu always opens on Online, and
+		// its Print entry has a page that activates after another page is disposed.
 
 		static void StoreRecentControllers()
 		{
@@ -332,11 +333,18 @@ namespace RobotStudio.Tests
 				() =>
 				{
 					Record("share", captions(All<BackstageCommandList>(Page("BackstageTabShare")).Single()));
+					var replaced = Page("BackstageTabShare");
 					AppConfiguration.FeatureLevel = FeatureLevel.Limited;
 					UIEnvironment.ApplicationMenu.Controls.Clear();
+					// As at a start at that level, Print has no page yet.
+					CommandBarCustomControl.FromID("BackstageTabPrint").Control = null;
 					Options.SetValue("RobotStudio", "Backstage.StartPage", "BackstageTabNew");
 					BackstageSetup.Initialize();
 					Record("limited", string.Join(",", UIEnvironment.ApplicationMenu.Controls.Select(c => c.Id)) + ":" + UIEnvironment.ApplicationMenu.ActiveBackstageControl.Id);
+					// A replaced page is disposed; the others still get their activation.
+					replaced.Dispose();
+					Show("BackstageTabPrint");
+					Record("limitedPrint", Page("BackstageTabPrint") is BackstagePrint print && All<BackstageCommandList>(print).Any());
 					return true;
 				});
 		}
@@ -354,6 +362,7 @@ namespace RobotStudio.Tests
 			Assert.Equal(MainResource.RecentControllers + ":True," + string.Format(MainResource.ControllerNameFormat, "Cell2", "IRC2") + ":False", run.GetData("remaining"));
 			Assert.Equal("Unpack and Work:True,Record Application:False", run.GetData("share"));
 			Assert.Equal("FileSave,FileSaveAs,FileOpen,FileClose,BackstageTabInfo,BackstageTabPrint,BackstageTabOnline,BackstageTabHelp,Options,FileExit:BackstageTabOnline", run.GetData("limited"));
+			Assert.True((bool)run.GetData("limitedPrint"));
 		}
 
 		// Help: the help commands, the About box and the news of a feed served on this machine,

@@ -20,11 +20,11 @@ namespace RobotStudio.Backstage
 		{
 			var limitedMenu = AppConfiguration.FeatureLevel == FeatureLevel.Limited;
 			var appMenu = UIEnvironment.ApplicationMenu;
-			// At the limited level the Recent, New and Print pages get no control, but Print is
-			// still added to the limited menu.
+			// At the limited level the Recent and New pages get no control; they are not in the
+			// limited menu, while Print is.
 			if (!limitedMenu) CommandBarCustomControl.FromID("BackstageTabRecent").Control = new BackstageRecent();
 			if (!limitedMenu) CommandBarCustomControl.FromID("BackstageTabNew").Control = new BackstageNew();
-			if (!limitedMenu) CommandBarCustomControl.FromID("BackstageTabPrint").Control = new BackstagePrint();
+			CommandBarCustomControl.FromID("BackstageTabPrint").Control = new BackstagePrint();
 			CommandBarCustomControl.FromID("BackstageTabShare").Control = new BackstageShare();
 			CommandBarCustomControl.FromID("BackstageTabOnline").Control = new BackstageOnline();
 			CommandBarCustomControl.FromID("BackstageTabHelp").Control = new BackstageHelp();

@@ -34,8 +34,8 @@ namespace RobotStudio.Backstage
         static BackstageBase()
         {
             _activeBackstageControl = null;
-            // Static handlers run for the whole process. The BackstageVisibleChanged handler is
-            // never removed.
+            // Static handlers run for the whole process and serve every page; they are never
+            // removed.
             UIEnvironment.ApplicationMenu.ActiveBackstageControlChanged += new EventHandler(ApplicationMenu_ActiveBackstageControlChanged);
             UIEnvironment.BackstageVisibleChanged += new EventHandler(UIEnvironment_BackstageVisibleChanged);
         }
@@ -136,10 +136,10 @@ namespace RobotStudio.Backstage
 
         protected override void Dispose(bool disposing)
         {
-            // Only the change handler is removed, and _activeBackstageControl may still point at
-            // this disposed page.
-            UIEnvironment.ApplicationMenu.ActiveBackstageControlChanged -=
-                new EventHandler(ApplicationMenu_ActiveBackstageControlChanged);
+            // The static handlers serve all pages and stay; a disposed page only stops being the
+            // active one, so it gets no more hooks.
+            if (_activeBackstageControl == this)
+                _activeBackstageControl = null;
 
             base.Dispose(disposing);
         }
