@@ -47,6 +47,7 @@ namespace RobotStudio.Backstage
     int                             _textPos;
     bool                            _singleLineText;
     BackstageCommandListStyle       _style;
+    ExecutedCommandEventHandler     _executedCommand;
 
     //----------------------------------------------------------------------
     public BackstageCommandList(IEnumerable<CommandBarControl> ctls, bool autoScroll = false)
@@ -77,7 +78,16 @@ namespace RobotStudio.Backstage
       _headerFont = new Font(Font.FontFamily, 11, FontStyle.Bold);
       _itemFont = new Font(Font.FontFamily, 9, FontStyle.Regular);
 
-      UIEnvironment.ExecutedCommand += (s,e) => { NeedRebuild(); };
+      _executedCommand = (s,e) => { NeedRebuild(); };
+      UIEnvironment.ExecutedCommand += _executedCommand;
+    }
+
+    //----------------------------------------------------------------------
+
+    protected override void Dispose(bool disposing)
+    {
+      UIEnvironment.ExecutedCommand -= _executedCommand;
+      base.Dispose(disposing);
     }
 
     //----------------------------------------------------------------------
@@ -410,10 +420,10 @@ namespace RobotStudio.Backstage
       else if (_style == BackstageCommandListStyle.ArrowSelected)
         arrowItem = _selectedItem;
 
-      Brush headerBrush     = new SolidBrush(Color.FromArgb(90,  90,  90));
-      Brush itemBrush       = new SolidBrush(Color.FromArgb(30,  30,  30));
-      Brush itemHelpBrush   = new SolidBrush(Color.FromArgb(110,110,110));
-      Brush itemDisabledBrush=new SolidBrush(Color.FromArgb(140,140,140));
+      using Brush headerBrush     = new SolidBrush(Color.FromArgb(90,  90,  90));
+      using Brush itemBrush       = new SolidBrush(Color.FromArgb(30,  30,  30));
+      using Brush itemHelpBrush   = new SolidBrush(Color.FromArgb(110,110,110));
+      using Brush itemDisabledBrush=new SolidBrush(Color.FromArgb(140,140,140));
 
       int w = Width;
       if (VerticalScroll.Visible)
@@ -431,7 +441,7 @@ namespace RobotStudio.Backstage
           g.DrawString(item.Caption, _headerFont, headerBrush,
                        itemRect);
 
-          Pen pen = new Pen(Color.FromArgb(192, 192, 192));
+          using Pen pen = new Pen(Color.FromArgb(192, 192, 192));
           pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
           pen.DashPattern = new float[] { 2, 2 };
           pen.DashCap = System.Drawing.Drawing2D.DashCap.Round;
@@ -520,7 +530,7 @@ namespace RobotStudio.Backstage
         var colRibbonBorder = Color.FromArgb(255, 215, 215, 215);
         var gp1 = new Point(xPos, yOffs);
         var gp2 = new Point(xPos, Height-1+yOffs);
-        Brush brush = Draw.GetGradientBrush(gp1, gp2,
+        using Brush brush = Draw.GetGradientBrush(gp1, gp2,
                                          new Color[] { colTransparent,
                                                        colRibbonBorder,
                                                        colRibbonBorder,
@@ -549,6 +559,7 @@ namespace RobotStudio.Backstage
           }
 
           // The selected item gets a darker arrow colour than an item that is only tracked.
+          pen.Dispose();
           pen = new Pen(arrowItem == _selectedItem ?
                         Color.FromArgb(194, 148, 60) : Color.FromArgb(206,186,135));
 
@@ -563,6 +574,7 @@ namespace RobotStudio.Backstage
           // Without an arrow the border is drawn only when no vertical scrollbar is shown.
           if (!VerticalScroll.Visible) g.DrawLine(pen, gp1, gp2);
         }
+        pen.Dispose();
       }
     }
 
@@ -985,13 +997,13 @@ namespace RobotStudio.Backstage
     {
       base.OnPaint(e);
 
-      Brush brush = new SolidBrush(Color.FromArgb(90,  90,  90));
+      using Brush brush = new SolidBrush(Color.FromArgb(90,  90,  90));
       e.Graphics.DrawString(Text, _headerFont, brush,
                             new Rectangle(0,0,Width,_headerHeight), _stringFormat);
 
       if (_underline)
       {
-        Pen pen = new Pen(Color.FromArgb(192, 192, 192));
+        using Pen pen = new Pen(Color.FromArgb(192, 192, 192));
         pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
         pen.DashPattern = new float[] { 2, 2 };
         pen.DashCap = System.Drawing.Drawing2D.DashCap.Round;

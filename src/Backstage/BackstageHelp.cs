@@ -403,8 +403,9 @@ namespace RobotStudio.Backstage
 			// fall inside the client area.
 			rect.Width--;
 			rect.Height--;
-			GraphicsPath path = Draw.GetRectPath(rect);
-			g.FillPath(new SolidBrush(Color.FromArgb(245, 245, 245)), path);
+			using GraphicsPath path = Draw.GetRectPath(rect);
+			using (Brush brush = new SolidBrush(Color.FromArgb(245, 245, 245)))
+				g.FillPath(brush, path);
 			g.DrawPath(Pens.LightGray, path);
 		}
 
@@ -452,9 +453,9 @@ namespace RobotStudio.Backstage
 					}
 
 					System.Net.WebRequest request = System.Net.WebRequest.Create(feedSource);
-					System.Net.WebResponse response = request.GetResponse();
+					using System.Net.WebResponse response = request.GetResponse();
 					System.IO.Stream stream = response.GetResponseStream();
-					System.IO.StreamReader reader = new System.IO.StreamReader(stream);
+					using System.IO.StreamReader reader = new System.IO.StreamReader(stream);
 
 					string rssContent = reader.ReadToEnd();
 					response.Close();

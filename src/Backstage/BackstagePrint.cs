@@ -285,6 +285,7 @@ namespace RobotStudio.Backstage
       {
         // Cleared before rendering so a failed render is not retried on every idle tick.
         _updatePreview = false;
+        var oldPages = _pages;
         var wpfWindow = _curWindow as IWpfPrintableWindow;
         var printableWindow = _curWindow as IPrintableWindow;
         bool printed = false;
@@ -323,6 +324,8 @@ namespace RobotStudio.Backstage
           _curPageHeaderCtl.Caption = string.Format(MainResource.PrintPage, 1, 1);
           UpdatePictureBoxSize();
         }
+        // The images of a replaced preview are no longer shown.
+        if (oldPages != null && oldPages != _pages) foreach (var page in oldPages) page.Image.Dispose();
       }
     }
   }

@@ -299,8 +299,8 @@ namespace RobotStudio.Backstage
                 DrawImageDisabled(g, Image, imgRect);
             }
 
-            Brush textBrush = new SolidBrush(Enabled ? Color.FromArgb(38, 38, 38) : Color.Gray);
-            System.Drawing.StringFormat stringFormat = new System.Drawing.StringFormat(System.Drawing.StringFormatFlags.NoWrap);
+            using Brush textBrush = new SolidBrush(Enabled ? Color.FromArgb(38, 38, 38) : Color.Gray);
+            using System.Drawing.StringFormat stringFormat = new System.Drawing.StringFormat(System.Drawing.StringFormatFlags.NoWrap);
             stringFormat.Alignment = System.Drawing.StringAlignment.Center;
             stringFormat.LineAlignment = System.Drawing.StringAlignment.Center;
 
@@ -317,7 +317,7 @@ namespace RobotStudio.Backstage
             // below it inside the client area.
             rect.Height -= 3;
             rect.Width -= 1;
-            System.Drawing.Drawing2D.GraphicsPath gp1 = ValleTia.StudioAppFramework.Draw.GetRectPath(rect);
+            using System.Drawing.Drawing2D.GraphicsPath gp1 = ValleTia.StudioAppFramework.Draw.GetRectPath(rect);
             // slightly bigger circle used to setup the lighter background under each button
 
             rect.Height += 3;
@@ -325,23 +325,27 @@ namespace RobotStudio.Backstage
 
             if (isTracked || isPressed)
             {
-                g.FillPath(ValleTia.StudioAppFramework.Draw.GetControlHighlightBrush(rect, isTracked, false, isPressed, false), gp1);
+                using (Brush highlight = ValleTia.StudioAppFramework.Draw.GetControlHighlightBrush(rect, isTracked, false, isPressed, false))
+                    g.FillPath(highlight, gp1);
             }
             else
             {
-                Brush b = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(255, 255, 255), Color.FromArgb(237, 239, 241),
+                using Brush b = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(255, 255, 255), Color.FromArgb(237, 239, 241),
                     System.Drawing.Drawing2D.LinearGradientMode.Vertical);
                 g.FillPath(b, gp1);
 
             }
 
             //Draw the outer border around the buttons
-            Brush pen = new SolidBrush(Color.FromArgb(161, 162, 164));
-            g.DrawPath(new System.Drawing.Pen(pen), gp1);
+            using Brush pen = new SolidBrush(Color.FromArgb(161, 162, 164));
+            using (Pen border = new System.Drawing.Pen(pen))
+                g.DrawPath(border, gp1);
 
             // Shadow like effect for normal buttons
-            g.DrawLine(new Pen(Color.FromArgb(225, 226, 226)), rect.X + 2, rect.Y + rect.Height - 2, rect.X + rect.Width - 2, rect.Y + rect.Height - 2);
-            g.DrawLine(new Pen(Color.FromArgb(243, 243, 244)), rect.X + 2, rect.Y + rect.Height - 1, rect.X + rect.Width - 2, rect.Y + rect.Height - 1);
+            using (Pen shadow = new Pen(Color.FromArgb(225, 226, 226)))
+                g.DrawLine(shadow, rect.X + 2, rect.Y + rect.Height - 2, rect.X + rect.Width - 2, rect.Y + rect.Height - 2);
+            using (Pen shadow = new Pen(Color.FromArgb(243, 243, 244)))
+                g.DrawLine(shadow, rect.X + 2, rect.Y + rect.Height - 1, rect.X + rect.Width - 2, rect.Y + rect.Height - 1);
         }
 
         protected override void OnGotFocus(EventArgs e)
