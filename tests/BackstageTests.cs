@@ -289,7 +289,8 @@ namespace RobotStudio.Tests
 		}
 
 		// Share and Online: the start-page option opens Online first with its recent controllers,
-		// which are removed from their context menu; the Limited menu always opens on Online.
+		// which are removed from their context menu; the Limited menu always opens on Online, and
+		// its Print entry has a page that activates after another page is disposed.
 
 		static void StoreRecentControllers()
 		{
@@ -332,11 +333,18 @@ namespace RobotStudio.Tests
 				() =>
 				{
 					Record("share", captions(All<BackstageCommandList>(Page("BackstageTabShare")).Single()));
+					var replaced = Page("BackstageTabShare");
 					AppConfiguration.FeatureLevel = FeatureLevel.Limited;
 					UIEnvironment.ApplicationMenu.Controls.Clear();
+					// As at a start at that level, Print has no page yet.
+					CommandBarCustomControl.FromID("BackstageTabPrint").Control = null;
 					Options.SetValue("RobotStudio", "Backstage.StartPage", "BackstageTabNew");
 					BackstageSetup.Initialize();
 					Record("limited", string.Join(",", UIEnvironment.ApplicationMenu.Controls.Select(c => c.Id)) + ":" + UIEnvironment.ApplicationMenu.ActiveBackstageControl.Id);
+					// A replaced page is disposed; the others still get their activation.
+					replaced.Dispose();
+					Show("BackstageTabPrint");
+					Record("limitedPrint", Page("BackstageTabPrint") is BackstagePrint print && All<BackstageCommandList>(print).Any());
 					return true;
 				});
 		}
@@ -354,10 +362,12 @@ namespace RobotStudio.Tests
 			Assert.Equal(MainResource.RecentControllers + ":True," + string.Format(MainResource.ControllerNameFormat, "Cell2", "IRC2") + ":False", run.GetData("remaining"));
 			Assert.Equal("Unpack and Work:True,Record Application:False", run.GetData("share"));
 			Assert.Equal("FileSave,FileSaveAs,FileOpen,FileClose,BackstageTabInfo,BackstageTabPrint,BackstageTabOnline,BackstageTabHelp,Options,FileExit:BackstageTabOnline", run.GetData("limited"));
+			Assert.True((bool)run.GetData("limitedPrint"));
 		}
 
 		// Help: the help commands, the About box and the news of a feed served on this machine,
-		// then the same news from the cache while the feed is gone.
+		// then the same news from the cache while the feed is gone; the package documentation popup
+		// opens below its item in a scrolled list.
 
 		const string Feed = "<rss version=\"2.0\"><channel><title>News</title><item><title>Robots &amp;amp; cells</title>" +
 			"<pubDate>Mon, 02 Mar 2026 12:00:00 GMT</pubDate><description>&lt;p&gt;New &lt;b&gt;release&lt;/b&gt;&lt;/p&gt;</description>" +
@@ -378,6 +388,21 @@ namespace RobotStudio.Tests
 					Record("news", All<RichTextBoxEx>(page).Single(b => b.Text.Contains("Robots")).Text.Trim());
 					Record("about", All<RichTextBoxEx>(page).First().Text);
 					Record("commands", string.Join(",", Items(All<BackstageCommandList>(page).Single()).Select(i => i.Caption)));
+					UIEnvironment.MainWindow.Height = 470;
+					return true;
+				},
+				() => Until(() => All<BackstageCommandList>(Page("BackstageTabHelp")).Single().VerticalScroll.Visible),
+				() =>
+				{
+					// In the smaller window the list scrolls; the popup still opens right below its item.
+					var list = All<BackstageCommandList>(Page("BackstageTabHelp")).Single();
+					list.AutoScrollPosition = new System.Drawing.Point(0, 100);
+					var item = Item(list, "Package Documentation");
+					int y = item.Pos + list.AutoScrollPosition.Y;
+					Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, y + 2, 0));
+					var menu = (ContextMenuStrip)typeof(CommandBarPopup).GetProperty("Menu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CommandBarPopup.FromID("BackstageHelpGallery"));
+					Record("popup", list.AutoScrollPosition.Y + ":" + (menu.Top - list.PointToScreen(new System.Drawing.Point(0, y + item.Height)).Y));
+					menu.Close();
 					return true;
 				});
 		}
@@ -422,6 +447,7 @@ namespace RobotStudio.Tests
 			Assert.Contains(MainResource.MachineId + " ", about);
 			Assert.Contains(MainResource.Acknowledgements, about);
 			Assert.Equal("Help Contents,Manage Licenses,Online Tutorials,Developer Center,Community,Content Sharing,Package Documentation", first.GetData("commands"));
+			Assert.Matches("^-[1-9][0-9]*:0$", (string)first.GetData("popup"));
 		}
 	}
 }

@@ -47,6 +47,7 @@ namespace RobotStudio.Backstage
     int                             _textPos;
     bool                            _singleLineText;
     BackstageCommandListStyle       _style;
+    ExecutedCommandEventHandler     _executedCommand;
 
     //----------------------------------------------------------------------
     public BackstageCommandList(IEnumerable<CommandBarControl> ctls, bool autoScroll = false)
@@ -77,7 +78,16 @@ namespace RobotStudio.Backstage
       _headerFont = new Font(Font.FontFamily, 11, FontStyle.Bold);
       _itemFont = new Font(Font.FontFamily, 9, FontStyle.Regular);
 
-      UIEnvironment.ExecutedCommand += (s,e) => { NeedRebuild(); };
+      _executedCommand = (s,e) => { NeedRebuild(); };
+      UIEnvironment.ExecutedCommand += _executedCommand;
+    }
+
+    //----------------------------------------------------------------------
+
+    protected override void Dispose(bool disposing)
+    {
+      UIEnvironment.ExecutedCommand -= _executedCommand;
+      base.Dispose(disposing);
     }
 
     //----------------------------------------------------------------------
@@ -410,10 +420,10 @@ namespace RobotStudio.Backstage
       else if (_style == BackstageCommandListStyle.ArrowSelected)
         arrowItem = _selectedItem;
 
-      Brush headerBrush     = new SolidBrush(Color.FromArgb(90,  90,  90));
-      Brush itemBrush       = new SolidBrush(Color.FromArgb(30,  30,  30));
-      Brush itemHelpBrush   = new SolidBrush(Color.FromArgb(110,110,110));
-      Brush itemDisabledBrush=new SolidBrush(Color.FromArgb(140,140,140));
+      using Brush headerBrush     = new SolidBrush(Color.FromArgb(90,  90,  90));
+      using Brush itemBrush       = new SolidBrush(Color.FromArgb(30,  30,  30));
+      using Brush itemHelpBrush   = new SolidBrush(Color.FromArgb(110,110,110));
+      using Brush itemDisabledBrush=new SolidBrush(Color.FromArgb(140,140,140));
 
       int w = Width;
       if (VerticalScroll.Visible)
@@ -431,7 +441,7 @@ namespace RobotStudio.Backstage
           g.DrawString(item.Caption, _headerFont, headerBrush,
                        itemRect);
 
-          Pen pen = new Pen(Color.FromArgb(192, 192, 192));
+          using Pen pen = new Pen(Color.FromArgb(192, 192, 192));
           pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
           pen.DashPattern = new float[] { 2, 2 };
           pen.DashCap = System.Drawing.Drawing2D.DashCap.Round;
@@ -520,7 +530,7 @@ namespace RobotStudio.Backstage
         var colRibbonBorder = Color.FromArgb(255, 215, 215, 215);
         var gp1 = new Point(xPos, yOffs);
         var gp2 = new Point(xPos, Height-1+yOffs);
-        Brush brush = Draw.GetGradientBrush(gp1, gp2,
+        using Brush brush = Draw.GetGradientBrush(gp1, gp2,
                                          new Color[] { colTransparent,
                                                        colRibbonBorder,
                                                        colRibbonBorder,
@@ -535,7 +545,7 @@ namespace RobotStudio.Backstage
           // and below.
           if (arrowHeight % 2 == 0) arrowHeight--;
 
-          int yArrow = arrowItem.Pos + arrowItem.Height / 2;
+          int yArrow = arrowItem.Pos + arrowItem.Height / 2 + yOffs;
           // The border is broken around the arrow tip so the arrow appears to cut into it.
           g.DrawLine(pen, gp1, new Point(xPos, yArrow-arrowHeight));
           g.DrawLine(pen, new Point(xPos, yArrow+arrowHeight), gp2);
@@ -549,20 +559,22 @@ namespace RobotStudio.Backstage
           }
 
           // The selected item gets a darker arrow colour than an item that is only tracked.
+          pen.Dispose();
           pen = new Pen(arrowItem == _selectedItem ?
                         Color.FromArgb(194, 148, 60) : Color.FromArgb(206,186,135));
 
           g.DrawLine(pen, xPos, yArrow-arrowHeight, xPos-arrowHeight, yArrow);
           g.DrawLine(pen, xPos, yArrow+arrowHeight, xPos-arrowHeight, yArrow);
 
-          g.DrawLine(pen, xPos, arrowItem.Pos, xPos, yArrow-arrowHeight);
-          g.DrawLine(pen, xPos, yArrow+arrowHeight, xPos, arrowItem.Pos + arrowItem.Height);
+          g.DrawLine(pen, xPos, arrowItem.Pos + yOffs, xPos, yArrow-arrowHeight);
+          g.DrawLine(pen, xPos, yArrow+arrowHeight, xPos, arrowItem.Pos + arrowItem.Height + yOffs);
         }
         else
         {
           // Without an arrow the border is drawn only when no vertical scrollbar is shown.
           if (!VerticalScroll.Visible) g.DrawLine(pen, gp1, gp2);
         }
+        pen.Dispose();
       }
     }
 
@@ -616,8 +628,8 @@ namespace RobotStudio.Backstage
           // A gallery popup gets items as wide as the list less 20 pixels, 40 pixels high.
           gallery.GalleryItemSize = new Size(Width-20, 40);
         }
-        // The popup opens directly below the clicked item, in screen coordinates.
-        var loc = PointToScreen(new Point(0, item.Pos+item.Height));
+        // The popup opens directly below the clicked item as scrolled, in screen coordinates.
+        var loc = PointToScreen(new Point(0, item.Pos+item.Height+(AutoScroll ? AutoScrollPosition.Y : 0)));
         popup.Show(loc.X, loc.Y);
       }
     }
@@ -925,8 +937,8 @@ namespace RobotStudio.Backstage
       {
         get
         {
-          // Bounds use the layout position without the scroll offset.
-          Rectangle r = new Rectangle(0, _item.Pos, _list.Width, _item.Height);
+          // Bounds use the layout position moved by the scroll offset, as the item is drawn.
+          Rectangle r = new Rectangle(0, _item.Pos + (_list.AutoScroll ? _list.AutoScrollPosition.Y : 0), _list.Width, _item.Height);
           r.Offset(_list.PointToScreen(new Point()));
           return r;
         }
@@ -985,13 +997,13 @@ namespace RobotStudio.Backstage
     {
       base.OnPaint(e);
 
-      Brush brush = new SolidBrush(Color.FromArgb(90,  90,  90));
+      using Brush brush = new SolidBrush(Color.FromArgb(90,  90,  90));
       e.Graphics.DrawString(Text, _headerFont, brush,
                             new Rectangle(0,0,Width,_headerHeight), _stringFormat);
 
       if (_underline)
       {
-        Pen pen = new Pen(Color.FromArgb(192, 192, 192));
+        using Pen pen = new Pen(Color.FromArgb(192, 192, 192));
         pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
         pen.DashPattern = new float[] { 2, 2 };
         pen.DashCap = System.Drawing.Drawing2D.DashCap.Round;
