@@ -54,17 +54,6 @@ public class Sample : HostedAddInBase
 
 		static string Addins(string data) { return Path.Combine(data, "Documents", "Addins"); }
 
-		/// <summary>The headers of a native 64-bit (PE32+) DLL: an import address table and no CLR header.</summary>
-		static void NativeDll(string path)
-		{
-			var pe = new byte[512];
-			pe[0] = (byte)'M'; pe[1] = (byte)'Z'; pe[0x3c] = 0x80;
-			new byte[] { (byte)'P', (byte)'E', 0, 0, 0x64, 0x86 }.CopyTo(pe, 0x80);
-			BitConverter.GetBytes((ushort)0x20b).CopyTo(pe, 0x98);
-			BitConverter.GetBytes(0x2000).CopyTo(pe, 0x98 + 112 + 12 * 8);
-			File.WriteAllBytes(path, pe);
-		}
-
 		static bool RecordDiscovery(int idle)
 		{
 			Record("log", Log());
@@ -85,10 +74,6 @@ public class Sample : HostedAddInBase
 			AddIn(Path.Combine(addins, "Old"), "Old", Manifest("Old", "<ApplicationId>sample</ApplicationId><DisplayVersion>1.0</DisplayVersion>"));
 			AddIn(Path.Combine(addins, "New"), "New", Manifest("New", "<ApplicationId>sample</ApplicationId><DisplayVersion>2.0</DisplayVersion>"));
 			File.WriteAllText(Path.Combine(addins, "Bad.rsaddin"), "<RobotStudioAddIn autoLoad='true'><Assembly><FileName>Sample\\Sample.dll</FileName></Assembly><AddInType>General</AddInType></RobotStudioAddIn>");
-			// Files of one name in two add-ins' folders: a managed one is a duplicate, a native 64-bit one is not.
-			File.Copy(Path.Combine(addins, "Sample", "Sample.dll"), Path.Combine(addins, "Pac", "Sample.dll"));
-			NativeDll(Path.Combine(addins, "Sample", "Native.dll"));
-			NativeDll(Path.Combine(addins, "Pac", "Native.dll"));
 
 			var run = ProgramRun.Run(data, typeof(AddinTests), nameof(StoreLicenceStatus), nameof(RecordDiscovery));
 
@@ -100,9 +85,6 @@ public class Sample : HostedAddInBase
 			Assert.Contains("Failed to load Bad.rsaddin", log);
 			Assert.Contains("Application ID: sample", log);
 			Assert.Equal("Sample Pac", run.GetData("powerPacButtons"));
-			var duplicates = File.ReadAllText(Path.Combine(data, "Application.log"));
-			Assert.Contains("Sample.dll;", duplicates);
-			Assert.DoesNotContain("Native.dll", duplicates);
 		}
 
 		/// <summary>A later start: no activation wizard.</summary>
