@@ -174,10 +174,10 @@ namespace RobotStudio.Licensing
                 try
                 {
                     // install license
-                    string installationId;
+                    string activationKey;
                     // Success is raised only if installation does not throw; on a throw, Fail is
                     // raised instead, and the disk copy below is still attempted either way.
-                    ActivationHelper.InstallLicense(licenseFile, out installationId);
+                    ActivationHelper.InstallLicense(licenseFile, out activationKey);
                     if (Success != null)
                     {
                         Success(this, EventArgs.Empty);
