@@ -604,9 +604,7 @@ namespace RobotStudio.Licensing
       if (advancedWizard.CurrentPage != pageSelectLicFile)
         return;
 
-      bool fileExist = File.Exists(textBoxLicFile.Text);
-
-      advancedWizard.NextButtonEnabled = fileExist;
+      advancedWizard.NextButtonEnabled = File.Exists(textBoxLicFile.Text);
     }
 
     private void InstallLicense()

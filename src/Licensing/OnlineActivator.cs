@@ -359,8 +359,7 @@ namespace RobotStudio.Licensing
                 if (result)
                 {
                     string proxyUrls = Marshal.PtrToStringUni(proxyInfo.Proxy);
-                    var proxyUrlList = ParseProxyList(proxyUrls);
-                    return new ProxyInfo() { ErrorCode = 0, ProxyUrls = proxyUrlList, AccessType = proxyInfo.AccessType };
+                    return new ProxyInfo() { ErrorCode = 0, ProxyUrls = ParseProxyList(proxyUrls), AccessType = proxyInfo.AccessType };
                 }
                 else
                 {
