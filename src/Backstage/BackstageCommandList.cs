@@ -490,7 +490,7 @@ namespace RobotStudio.Backstage
           {
             g.DrawString(item.Caption, _itemFont,
                          item.Enabled ? itemBrush : itemDisabledBrush,
-                         (RectangleF)textPos, _sf);
+                         textPos, _sf);
           }
           else
           {
@@ -501,14 +501,14 @@ namespace RobotStudio.Backstage
               textPos.Height = _itemFont.Height;
               g.DrawString(item.Caption, _itemFont,
                            item.Enabled ? itemBrush : itemDisabledBrush,
-                           (RectangleF)textPos, _sf);
+                           textPos, _sf);
             }
             textPos.Y      += textPos.Height;
             // Help text gets the rest of the row below the caption, minus the padding.
             textPos.Height  = itemRect.Height - textPos.Height - _padding;
             g.DrawString(item.Text, _itemFont,
                          item.Enabled ? itemHelpBrush : itemDisabledBrush,
-                         (RectangleF)textPos, _sfText);
+                         textPos, _sfText);
           }
 
           if (item.Control is CommandBarPopup)

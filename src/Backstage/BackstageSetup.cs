@@ -50,7 +50,7 @@ namespace RobotStudio.Backstage
 				appMenu.Controls.Add("FileExit");
 				// The limited menu always opens on the Online page and ignores the start-page
 				// option.
-				UIEnvironment.ApplicationMenu.ActiveBackstageControl = (CommandBarControl)CommandBarCustomControl.FromID("BackstageTabOnline");
+				UIEnvironment.ApplicationMenu.ActiveBackstageControl = CommandBarCustomControl.FromID("BackstageTabOnline");
 			}
 			else
 			{
@@ -75,7 +75,7 @@ namespace RobotStudio.Backstage
 		{
 			// Reads the page ID from the Backstage.StartPage option, which the pages' start-up
 			// checkboxes write.
-			UIEnvironment.ApplicationMenu.ActiveBackstageControl = (CommandBarControl)CommandBarCustomControl.FromID((string)Options.GetValue("RobotStudio", "Backstage.StartPage"));
+			UIEnvironment.ApplicationMenu.ActiveBackstageControl = CommandBarCustomControl.FromID((string)Options.GetValue("RobotStudio", "Backstage.StartPage"));
 		}
 
 		/// <summary>
@@ -90,7 +90,7 @@ namespace RobotStudio.Backstage
 				var infoTab = CommandBarCustomControl.FromID("BackstageTabInfo");
 				if (infoTab.Enabled)
 				{
-					UIEnvironment.ApplicationMenu.ActiveBackstageControl = (CommandBarControl)infoTab;
+					UIEnvironment.ApplicationMenu.ActiveBackstageControl = infoTab;
 				}
 				else
 				{
