@@ -348,8 +348,7 @@ namespace RobotStudio.Backstage
             else
             {
               int width = w - _textPos - 8;
-              var size = g.MeasureString(item.Text, _itemFont, width);
-              minHeight += (int)size.Height;
+              minHeight += (int)g.MeasureString(item.Text, _itemFont, width).Height;
             }
           }
           item.TextHeight = minHeight + 2;
@@ -779,7 +778,7 @@ namespace RobotStudio.Backstage
       {
         // The command is started asynchronously and its result is not awaited; the call returns at
         // once.
-        var exec = EventDispatcher.RaiseExecuteCommandAsync(btn);
+        EventDispatcher.RaiseExecuteCommandAsync(btn);
       }
     }
 

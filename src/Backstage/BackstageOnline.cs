@@ -158,9 +158,7 @@ namespace RobotStudio.Backstage
 			_recentCmds.Add(new CommandBarHeader(MainResource.RecentControllers));
 			foreach (var rci in ControllerManager.RecentControllers)
 			{
-                string sysname = rci.SystemName;
-                string name = rci.ControllerName;
-				var strName = String.Format(MainResource.ControllerNameFormat, sysname, name);
+				var strName = String.Format(MainResource.ControllerNameFormat, rci.SystemName, rci.ControllerName);
 				var strIP = rci.IPAddress.ToString();
 				string avail;
 				switch (rci.Availability)

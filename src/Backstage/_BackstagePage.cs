@@ -53,13 +53,11 @@ namespace RobotStudio.Backstage
             : base()
         {
             SetStyle(ControlStyles.Selectable, false);
-            Control mdpiLeftPane = _leftPane;
-            Control mdpiRightPane = _rightPane;
             Padding mdpiMargin;
 
             // avoid Hacking {0,0,3,3} in localization
-            mdpiRightPane.Margin = mdpiMargin = new Padding(0, 0, 0, 0);
-            mdpiLeftPane.Margin = mdpiMargin;
+            _rightPane.Margin = mdpiMargin = new Padding(0, 0, 0, 0);
+            _leftPane.Margin = mdpiMargin;
             Margin = mdpiMargin;
 
             Controls.Add(_leftPane);
