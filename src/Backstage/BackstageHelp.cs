@@ -321,7 +321,6 @@ namespace RobotStudio.Backstage
 		private void ShowAcknowledgements()
 		{
 			System.Windows.Window window = new System.Windows.Window();
-			window = new System.Windows.Window();
 			window.Content = new Acknowledgements();
 			window.WindowStyle = System.Windows.WindowStyle.ToolWindow;
 			window.Width = 800;

@@ -27,8 +27,6 @@ namespace RobotStudio.Backstage
 			_leftPaneMinWidth = API.Internal.DpiSupport.Adjust(250);
 			_rightPaneMaxWidth = API.Internal.DpiSupport.Adjust(600);
 
-			_leftPaneMinWidth = API.Internal.DpiSupport.Adjust(250);
-
 			_commandListBox = new BackstageCommandList(CommandBarPopup.FromID("BackstageOnline").Controls, false);
 			_commandListBox.CommandListStyle = BackstageCommandListStyle.Separator;
 			_commandListBox.Dock = DockStyle.Fill;
