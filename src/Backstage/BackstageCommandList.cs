@@ -478,36 +478,36 @@ namespace RobotStudio.Backstage
               BackstageButton.DrawImageDisabled(g, item.Image, imgRect);
           }
 
-          Rectangle textPos = itemRect;
-          textPos.X = _textPos;
+          Rectangle textRect = itemRect;
+          textRect.X = _textPos;
           // Popup arrow indicator
-          textPos.Width = w - _textPos - 8;
+          textRect.Width = w - _textPos - 8;
           if (item.Control is CommandBarPopup)
-            textPos.Width -= 2 * 8;
+            textRect.Width -= 2 * 8;
 
           if (item.Text == null)
           {
             g.DrawString(item.Caption, _itemFont,
                          item.Enabled ? itemBrush : itemDisabledBrush,
-                         textPos, _sf);
+                         textRect, _sf);
           }
           else
           {
             // The text block, caption plus help text, is centred vertically within the row using
             // the height computed in Rebuild.
-            textPos.Y += (item.Height - item.TextHeight) / 2;
+            textRect.Y += (item.Height - item.TextHeight) / 2;
             {
-              textPos.Height = _itemFont.Height;
+              textRect.Height = _itemFont.Height;
               g.DrawString(item.Caption, _itemFont,
                            item.Enabled ? itemBrush : itemDisabledBrush,
-                           textPos, _sf);
+                           textRect, _sf);
             }
-            textPos.Y      += textPos.Height;
+            textRect.Y      += textRect.Height;
             // Help text gets the rest of the row below the caption, minus the padding.
-            textPos.Height  = itemRect.Height - textPos.Height - _padding;
+            textRect.Height  = itemRect.Height - textRect.Height - _padding;
             g.DrawString(item.Text, _itemFont,
                          item.Enabled ? itemHelpBrush : itemDisabledBrush,
-                         textPos, _sfText);
+                         textRect, _sfText);
           }
 
           if (item.Control is CommandBarPopup)

@@ -28,7 +28,7 @@ namespace RobotStudio.Backstage
         private BackstageCommandList _rightPaneCommandListBox;
         private IDialogPageAsync _solutionWithStationAndCtrl;
         private IDialogPage _solutionWithStation;
-        private IDialogPage _emptyStationCtrl;
+        private IDialogPage _emptyStation;
         private IDialogPageBase _selectedItemControl;
         private BackstageButton _selectedItemApplyButton;
         private CheckBox _cbAlwaysShow;
@@ -200,11 +200,11 @@ namespace RobotStudio.Backstage
             }
             else if (selItemId == "FileNewEmptyStation")
             {
-                if (_emptyStationCtrl == null)
+                if (_emptyStation == null)
                 {
-                    _emptyStationCtrl = new EmptyStationPage();
+                    _emptyStation = new EmptyStationPage();
                 }
-                _selectedItemControl = _emptyStationCtrl;
+                _selectedItemControl = _emptyStation;
             }
 
             if (_selectedItemControl != null)
@@ -311,7 +311,7 @@ namespace RobotStudio.Backstage
             {
                 // Station pages need the station manager; any other page needs the online manager,
                 // started before applying.
-                if (_selectedItemControl == _solutionWithStation || _selectedItemControl == _solutionWithStationAndCtrl || _selectedItemControl == _emptyStationCtrl)
+                if (_selectedItemControl == _solutionWithStation || _selectedItemControl == _solutionWithStationAndCtrl || _selectedItemControl == _emptyStation)
                 {
                     RobotStudioInit.InitializeStationManager();
                 }

@@ -95,14 +95,14 @@ namespace RobotStudio.Backstage
                 var cmds = new List<CommandBarControl>();
 
                 cmds.Add(new CommandBarHeader(MainResource.RecentStations));
-                foreach (var v in AppConfiguration.GetMRUList("Project"))
+                foreach (var fileName in AppConfiguration.GetMRUList("Project"))
                 {
                     string caption;
                     string text;
                     try
                     {
-                        caption = Path.GetFileName(v);
-                        text = Path.GetDirectoryName(v);
+                        caption = Path.GetFileName(fileName);
+                        text = Path.GetDirectoryName(fileName);
                     }
                     catch (PathTooLongException)
                     {
@@ -110,7 +110,7 @@ namespace RobotStudio.Backstage
                         continue; // Don't add to list.
                     }
                     Image icon = null;
-                    var ext = Path.GetExtension(v).ToLowerInvariant();
+                    var ext = Path.GetExtension(fileName).ToLowerInvariant();
                     // Only .rsstn files get an icon; other extensions show none.
                     switch (ext)
                     {
@@ -120,7 +120,7 @@ namespace RobotStudio.Backstage
                     var btn = new CommandBarButton(null, caption);
                     btn.HelpText = text;
                     btn.LargeImage = icon;
-                    btn.Tag = v;
+                    btn.Tag = fileName;
                     btn.DefaultEnabled = true;
                     btn.ExecuteCommand += new ExecuteCommandEventHandler(btn_ExecuteCommand);
                     cmds.Add(btn);

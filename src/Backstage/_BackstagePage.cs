@@ -53,12 +53,12 @@ namespace RobotStudio.Backstage
             : base()
         {
             SetStyle(ControlStyles.Selectable, false);
-            Padding mdpiMargin;
+            Padding noMargin;
 
             // avoid Hacking {0,0,3,3} in localization
-            _rightPane.Margin = mdpiMargin = new Padding(0, 0, 0, 0);
-            _leftPane.Margin = mdpiMargin;
-            Margin = mdpiMargin;
+            _rightPane.Margin = noMargin = new Padding(0, 0, 0, 0);
+            _leftPane.Margin = noMargin;
+            Margin = noMargin;
 
             Controls.Add(_leftPane);
             Controls.Add(_rightPane);
@@ -315,7 +315,7 @@ namespace RobotStudio.Backstage
             // below it inside the client area.
             rect.Height -= 3;
             rect.Width -= 1;
-            using System.Drawing.Drawing2D.GraphicsPath gp1 = ValleTia.StudioAppFramework.Draw.GetRectPath(rect);
+            using System.Drawing.Drawing2D.GraphicsPath path = ValleTia.StudioAppFramework.Draw.GetRectPath(rect);
             // slightly bigger circle used to setup the lighter background under each button
 
             rect.Height += 3;
@@ -324,20 +324,20 @@ namespace RobotStudio.Backstage
             if (isTracked || isPressed)
             {
                 using (Brush highlight = ValleTia.StudioAppFramework.Draw.GetControlHighlightBrush(rect, isTracked, false, isPressed, false))
-                    g.FillPath(highlight, gp1);
+                    g.FillPath(highlight, path);
             }
             else
             {
                 using Brush b = new System.Drawing.Drawing2D.LinearGradientBrush(rect, Color.FromArgb(255, 255, 255), Color.FromArgb(237, 239, 241),
                     System.Drawing.Drawing2D.LinearGradientMode.Vertical);
-                g.FillPath(b, gp1);
+                g.FillPath(b, path);
 
             }
 
             //Draw the outer border around the buttons
-            using Brush pen = new SolidBrush(Color.FromArgb(161, 162, 164));
-            using (Pen border = new System.Drawing.Pen(pen))
-                g.DrawPath(border, gp1);
+            using Brush borderBrush = new SolidBrush(Color.FromArgb(161, 162, 164));
+            using (Pen border = new System.Drawing.Pen(borderBrush))
+                g.DrawPath(border, path);
 
             // Shadow like effect for normal buttons
             using (Pen shadow = new Pen(Color.FromArgb(225, 226, 226)))
