@@ -27,8 +27,6 @@ namespace RobotStudio.Backstage
 			_leftPaneMinWidth = API.Internal.DpiSupport.Adjust(250);
 			_rightPaneMaxWidth = API.Internal.DpiSupport.Adjust(600);
 
-			_leftPaneMinWidth = API.Internal.DpiSupport.Adjust(250);
-
 			_commandListBox = new BackstageCommandList(CommandBarPopup.FromID("BackstageOnline").Controls, false);
 			_commandListBox.CommandListStyle = BackstageCommandListStyle.Separator;
 			_commandListBox.Dock = DockStyle.Fill;
@@ -158,9 +156,7 @@ namespace RobotStudio.Backstage
 			_recentCmds.Add(new CommandBarHeader(MainResource.RecentControllers));
 			foreach (var rci in ControllerManager.RecentControllers)
 			{
-                string sysname = rci.SystemName;
-                string name = rci.ControllerName;
-				var strName = String.Format(MainResource.ControllerNameFormat, sysname, name);
+				var strName = String.Format(MainResource.ControllerNameFormat, rci.SystemName, rci.ControllerName);
 				var strIP = rci.IPAddress.ToString();
 				string avail;
 				switch (rci.Availability)
