@@ -33,8 +33,8 @@ namespace RobotStudio.ExtensionManagement
             _packagesNode = new object();
 			_powerpacNode = new object();
 			_generalNode = new object();
-            AddinManager.AddinAdded += AddinLoader_AddinAdded;
-            Addin.AddinLoaded += InternalAddin_AddinLoaded;
+            AddinManager.AddinAdded += AddinManager_AddinAdded;
+            Addin.AddinLoaded += Addin_AddinLoaded;
             ExtensionManager.Instance.Updated += ExtensionManager_Updated;
 
 			string showInternalAddins = ConfigurationManager.AppSettings["ShowInternalAddins"];
@@ -50,14 +50,14 @@ namespace RobotStudio.ExtensionManagement
             InvalidateNodeChildren(_packagesNode);
         }
 
-        private void InternalAddin_AddinLoaded(object sender, EventArgs e)
+        private void Addin_AddinLoaded(object sender, EventArgs e)
         {
             // The sender is the add-in that loaded, so only its node is redrawn, for example to
             // update its icon.
             InvalidateNode(sender);
         }
 
-        void AddinLoader_AddinAdded(object sender, EventArgs e)
+        void AddinManager_AddinAdded(object sender, EventArgs e)
         {
 			InvalidateNodeChildren(_generalNode);
 			InvalidateNodeChildren(_powerpacNode);
