@@ -226,7 +226,6 @@ namespace RobotStudio.ExtensionManagement
             DistributionPackage package = obj as DistributionPackage;
             if (package != null)
             {
-                StringBuilder sb = new StringBuilder();
                 // The description line is left out when it is empty.
                 string toolTip = !string.IsNullOrEmpty(package.Description) ? package.Description + "\n" : "";
                 if (package.IsDeleted)

@@ -974,10 +974,9 @@ namespace RobotStudio.ExtensionManagement
 
             if (btn != null)
             {
-                SendOrPostCallback ral = _ => btn.Execute();
                 // Posting defers the click until the current message has been handled. It requires
                 // a UI synchronization context: Current is null off the UI thread.
-                SynchronizationContext.Current.Post(ral, null);
+                SynchronizationContext.Current.Post(_ => btn.Execute(), null);
             }
         }
 
