@@ -273,7 +273,7 @@ namespace RobotStudio.ExtensionManagement
             ushort Characteristics;
 
             uint[] DataDirectory = new uint[16];
-            uint[] SectionDirectorySize = new uint[16];
+            uint[] DataDirectorySize = new uint[16];
 
             Stream binFile = null;
             BinaryReader peFileReader = null;
@@ -302,15 +302,15 @@ namespace RobotStudio.ExtensionManagement
                 // (PE32+, magic 0x20b) one, whose image base and stack and heap sizes are wider.
                 // The position is taken before the magic is read. Positions are cast to ushort,
                 // so a header past 65535 bytes overflows and the method returns false.
-                ushort ptrtooptheader = Convert.ToUInt16(Convert.ToUInt16(binFile.Position) + (peFileReader.ReadUInt16() == 0x20b ? 112 : 96));
+                ushort ptrToDataDirectory = Convert.ToUInt16(Convert.ToUInt16(binFile.Position) + (peFileReader.ReadUInt16() == 0x20b ? 112 : 96));
 
-                binFile.Position = ptrtooptheader;
+                binFile.Position = ptrToDataDirectory;
                 // Reads 15 directory entries as (address, size) pairs; index 15 of the arrays is
                 // never filled.
                 for (int i = 0; i < 15; i++)
                 {
                     DataDirectory[i] = peFileReader.ReadUInt32();
-                    SectionDirectorySize[i] = peFileReader.ReadUInt32();
+                    DataDirectorySize[i] = peFileReader.ReadUInt32();
                 }
 
                 // Entry 14 is the CLR runtime header directory. A zero address means the image has
