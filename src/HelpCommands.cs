@@ -53,7 +53,7 @@ namespace RobotStudio
 					// Opens the backstage view on its Help tab rather than a help file.
 					UIEnvironment.BackstageVisible = true;
 					UIEnvironment.ApplicationMenu.ActiveBackstageControl =
-						(CommandBarControl)CommandBarCustomControl.FromID("BackstageTabHelp");
+						CommandBarCustomControl.FromID("BackstageTabHelp");
 					break;
 
 				case "HelpHelp":

@@ -27,7 +27,7 @@ namespace RobotStudio
 
 		private const uint WAIT_OBJECT_0 = 0x0U;
 		private const uint SECURITY_DESCRIPTOR_REVISION = 1;
-		private const uint SECTION_MAP_READ = (uint)0x4;
+		private const uint SECTION_MAP_READ = 0x4;
 
 		public static void Start()
 		{

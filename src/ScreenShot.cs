@@ -137,11 +137,11 @@ namespace RobotStudio
 					img.Save(path, imageFormat);
 					LogMessage lm = new LogMessage(string.Format(MainResource.SCREENSHOT_FILE, path));
 					// Clicking the log message opens Explorer with the saved file selected.
-					lm.MessageActivated += (LogMessageActivatedEventHandler)((object s, LogMessageActivatedEventArgs ea) =>
+					lm.MessageActivated += (s, ea) =>
 						{
-							Process.Start("explorer.exe", string.Format("/select,\"{0}\"", (object)path));
+							Process.Start("explorer.exe", string.Format("/select,\"{0}\"", path));
 							ea.Handled = true;
-						});
+						};
 					Logger.AddMessage(lm);
 				}
 				catch (Exception ex)
