@@ -204,7 +204,6 @@ namespace RobotStudio
     [MethodImpl(MethodImplOptions.NoInlining)]
     static void OnShowControllerTab()
     {
-			var sync = SynchronizationContext.Current;
 			// Pending UI messages are pumped before the online manager starts, so the tab switch
 			// is drawn first.
 			Application.DoEvents();
@@ -281,8 +280,6 @@ namespace RobotStudio
         var tb = control as System.Windows.Forms.TextBoxBase;
         var lb = control as ListBox;
         var lv = control as ListView;
-
-        var wpfFocusedControl = Program.IsWpfAvailable ? GetWpfFocusedElement() : null;
 
         if (tb != null)
         {
@@ -616,12 +613,6 @@ namespace RobotStudio
             }
           }
         }
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    static object GetWpfFocusedElement()
-    {
-      return Keyboard.FocusedElement;
     }
 
     /// <summary>

@@ -136,8 +136,7 @@ namespace RobotStudio
 
 					if (ret == WAIT_OBJECT_0 && !_abort)
 					{
-						IntPtr shPidPtr = _sharedMem;
-						int shPid = Marshal.ReadInt32(shPidPtr);
+						int shPid = Marshal.ReadInt32(_sharedMem);
 
 						string outputString = Marshal.PtrToStringAnsi(sharedMemText);
 

@@ -174,11 +174,6 @@ namespace RobotStudio
 
 			BuildQuickAccessToolbar();
 
-			if (Environment.Is64BitProcess)
-			{
-				FeatureLevel featureLevel = AppConfiguration.FeatureLevel;
-			}
-
 			// Must follow CommandLoader.Load, because the Help command has to be registered before
 			// it can be looked up by ID.
 			StudioAppFrameworkHost.HelpCommand = CommandBarButton.FromID("Help");
@@ -727,10 +722,8 @@ namespace RobotStudio
 		{
 			try
 			{
-				StreamWriter writer;
-
 				string filePath = AppConfiguration.GetVersionedAppDataPath("Layout", ".xml");
-				using (writer = new StreamWriter(filePath))
+				using (StreamWriter writer = new StreamWriter(filePath))
 				{
 					UIEnvironment.SaveWindowConfiguration(writer);
 				}

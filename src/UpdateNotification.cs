@@ -27,9 +27,7 @@ namespace RobotStudio
 
 				if (!string.IsNullOrEmpty(baseUrl) && WebHelper.HasInternetConnectivity)
 				{
-					var updatesServerResult = await WebHelper.DownloadXmlDocument($"{baseUrl}/Product/Info/RobotStudio");
-
-					XDocument infoDoc = updatesServerResult;
+					XDocument infoDoc = await WebHelper.DownloadXmlDocument($"{baseUrl}/Product/Info/RobotStudio");
 					XElement productEl = infoDoc.Root.Element("Product");
 
 					if (productEl != null)
@@ -145,7 +143,7 @@ namespace RobotStudio
 			dlg.StandardButtons = TaskDialogStandardButtons.Cancel;
 			dlg.OwnerWindowHandle = UIEnvironment.MainWindow.Handle;
 
-			var diagResult = dlg.Show();
+			dlg.Show();
 			dlg.Dispose();
 		}
 	}
