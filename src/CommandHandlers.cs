@@ -440,7 +440,7 @@ namespace RobotStudio
             case "EditDelete":
               // Delete is sent to the control as a key-down message, so the control runs its own
               // delete handling.
-              SendMessage(tb.Handle, 0x100, (IntPtr)0x2E, (IntPtr)0);
+              SendMessage(tb.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
               break;
             default:
               e.Cancel = false;
@@ -453,7 +453,7 @@ namespace RobotStudio
           switch (e.Control.Id)
           {
             case "EditDelete":
-              SendMessage(lb.Handle, 0x100, (IntPtr)0x2E, (IntPtr)0);
+              SendMessage(lb.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
               break;
             default:
               e.Cancel = false;
@@ -466,7 +466,7 @@ namespace RobotStudio
           switch (e.Control.Id)
           {
             case "EditDelete":
-              SendMessage(lv.Handle, 0x100, (IntPtr)0x2E, (IntPtr)0);
+              SendMessage(lv.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
               break;
             default:
               e.Cancel = false;
@@ -498,7 +498,7 @@ namespace RobotStudio
                 SendMessage(ptr, 0x302, IntPtr.Zero, IntPtr.Zero);
                 break;
               case "EditDelete":
-                SendMessage(ptr, 0x100, (IntPtr)0x2E, (IntPtr)0);
+                SendMessage(ptr, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
                 break;
               default:
                 e.Cancel = false;

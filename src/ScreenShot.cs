@@ -164,7 +164,7 @@ namespace RobotStudio
 			IntPtr hGdiObj = GDI32.CreateCompatibleDC(hDC);
 			IntPtr gdiBitmap = GDI32.CreateCompatibleBitmap(hDC, width, height);
 			IntPtr hOld = GDI32.SelectObject(hGdiObj, gdiBitmap);
-			GDI32.BitBlt(hGdiObj, 0, 0, width, height, hDC, rect.left, rect.top, 13369376);
+			GDI32.BitBlt(hGdiObj, 0, 0, width, height, hDC, rect.left, rect.top, GDI32.SRCCOPY);
 			// The old bitmap is selected back before the memory DC is deleted, so the GDI bitmap
 			// is free to convert and delete afterwards.
 			GDI32.SelectObject(hGdiObj, hOld);
