@@ -53,7 +53,7 @@ namespace RobotStudio
 			resources.ApplyResources(this.buttonActivation, "buttonActivation");
 			this.buttonActivation.Name = "buttonActivation";
 			this.buttonActivation.UseVisualStyleBackColor = true;
-			this.buttonActivation.Click += new System.EventHandler(this.button1_Click);
+			this.buttonActivation.Click += new System.EventHandler(this.buttonActivation_Click);
 			// buttonView
 			resources.ApplyResources(this.buttonView, "buttonView");
 			this.buttonView.Name = "buttonView";

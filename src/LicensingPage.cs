@@ -99,7 +99,7 @@ namespace RobotStudio
 			new LicenseDialog().ShowDialog(this);
 		}
 
-		private void button1_Click(object sender, EventArgs e)
+		private void buttonActivation_Click(object sender, EventArgs e)
 		{
 			Program.ShowActivationWizard(null);
 
