@@ -114,10 +114,10 @@ namespace RobotStudio
 				}
 			};
 
-			var cmdIgnore = new TaskDialogCommandLink("cmdRemind", MainResource.UpdateNotificationRemindLater);
-			cmdIgnore.Instruction = MainResource.UpdateNotificationRemindLaterDesc;
-			dlg.Controls.Add(cmdIgnore);
-			cmdIgnore.Click += (s, e) =>
+			var cmdRemind = new TaskDialogCommandLink("cmdRemind", MainResource.UpdateNotificationRemindLater);
+			cmdRemind.Instruction = MainResource.UpdateNotificationRemindLaterDesc;
+			dlg.Controls.Add(cmdRemind);
+			cmdRemind.Click += (s, e) =>
 			{
 				dlg.Close();
 			};
