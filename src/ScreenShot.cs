@@ -161,14 +161,14 @@ namespace RobotStudio
 			User32.GetWindowRect(handle, ref rect);
 			int width = rect.right - rect.left;
 			int height = rect.bottom - rect.top;
-			IntPtr hGdiObj = GDI32.CreateCompatibleDC(hDC);
+			IntPtr hMemDC = GDI32.CreateCompatibleDC(hDC);
 			IntPtr gdiBitmap = GDI32.CreateCompatibleBitmap(hDC, width, height);
-			IntPtr hOld = GDI32.SelectObject(hGdiObj, gdiBitmap);
-			GDI32.BitBlt(hGdiObj, 0, 0, width, height, hDC, rect.left, rect.top, GDI32.SRCCOPY);
+			IntPtr hOld = GDI32.SelectObject(hMemDC, gdiBitmap);
+			GDI32.BitBlt(hMemDC, 0, 0, width, height, hDC, rect.left, rect.top, GDI32.SRCCOPY);
 			// The old bitmap is selected back before the memory DC is deleted, so the GDI bitmap
 			// is free to convert and delete afterwards.
-			GDI32.SelectObject(hGdiObj, hOld);
-			GDI32.DeleteDC(hGdiObj);
+			GDI32.SelectObject(hMemDC, hOld);
+			GDI32.DeleteDC(hMemDC);
 			User32.ReleaseDC(IntPtr.Zero, hDC);
 			// FromHbitmap copies the pixels, so the GDI bitmap can be deleted straight after.
 			Image img = Image.FromHbitmap(gdiBitmap);
