@@ -170,14 +170,14 @@ namespace RobotStudio
       // string.
       var childControls = UIEnvironment.CommandBarControls.Where(c => !string.IsNullOrEmpty(c.Id));
 
-      var control = new XDocument(
+      var document = new XDocument(
         new XElement("CommandBarControls",
           childControls.Select(cc => new XElement(cc.GetType().Name,
           new XAttribute("id", cc.Id),
           new XAttribute("caption", cc.Caption ?? ""))
           )));
 
-      control.Save(path);
+      document.Save(path);
     }
     #endregion List command button controls
 
