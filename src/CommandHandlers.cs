@@ -170,14 +170,14 @@ namespace RobotStudio
       // string.
       var childControls = UIEnvironment.CommandBarControls.Where(c => !string.IsNullOrEmpty(c.Id));
 
-      var control = new XDocument(
+      var document = new XDocument(
         new XElement("CommandBarControls",
           childControls.Select(cc => new XElement(cc.GetType().Name,
           new XAttribute("id", cc.Id),
           new XAttribute("caption", cc.Caption ?? ""))
           )));
 
-      control.Save(path);
+      document.Save(path);
     }
     #endregion List command button controls
 
@@ -204,7 +204,6 @@ namespace RobotStudio
     [MethodImpl(MethodImplOptions.NoInlining)]
     static void OnShowControllerTab()
     {
-			var sync = SynchronizationContext.Current;
 			// Pending UI messages are pumped before the online manager starts, so the tab switch
 			// is drawn first.
 			Application.DoEvents();
@@ -281,8 +280,6 @@ namespace RobotStudio
         var tb = control as System.Windows.Forms.TextBoxBase;
         var lb = control as ListBox;
         var lv = control as ListView;
-
-        var wpfFocusedControl = Program.IsWpfAvailable ? GetWpfFocusedElement() : null;
 
         if (tb != null)
         {
@@ -443,7 +440,7 @@ namespace RobotStudio
             case "EditDelete":
               // Delete is sent to the control as a key-down message, so the control runs its own
               // delete handling.
-              SendMessage(tb.Handle, 0x100, (IntPtr)0x2E, (IntPtr)0);
+              SendMessage(tb.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
               break;
             default:
               e.Cancel = false;
@@ -456,7 +453,7 @@ namespace RobotStudio
           switch (e.Control.Id)
           {
             case "EditDelete":
-              SendMessage(lb.Handle, 0x100, (IntPtr)0x2E, (IntPtr)0);
+              SendMessage(lb.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
               break;
             default:
               e.Cancel = false;
@@ -469,7 +466,7 @@ namespace RobotStudio
           switch (e.Control.Id)
           {
             case "EditDelete":
-              SendMessage(lv.Handle, 0x100, (IntPtr)0x2E, (IntPtr)0);
+              SendMessage(lv.Handle, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
               break;
             default:
               e.Cancel = false;
@@ -501,7 +498,7 @@ namespace RobotStudio
                 SendMessage(ptr, 0x302, IntPtr.Zero, IntPtr.Zero);
                 break;
               case "EditDelete":
-                SendMessage(ptr, 0x100, (IntPtr)0x2E, (IntPtr)0);
+                SendMessage(ptr, 0x100, (IntPtr)Keys.Delete, IntPtr.Zero);
                 break;
               default:
                 e.Cancel = false;
@@ -616,12 +613,6 @@ namespace RobotStudio
             }
           }
         }
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    static object GetWpfFocusedElement()
-    {
-      return Keyboard.FocusedElement;
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ namespace RobotStudio
 
 		private const uint WAIT_OBJECT_0 = 0x0U;
 		private const uint SECURITY_DESCRIPTOR_REVISION = 1;
-		private const uint SECTION_MAP_READ = (uint)0x4;
+		private const uint SECTION_MAP_READ = 0x4;
 
 		public static void Start()
 		{
@@ -136,8 +136,7 @@ namespace RobotStudio
 
 					if (ret == WAIT_OBJECT_0 && !_abort)
 					{
-						IntPtr shPidPtr = _sharedMem;
-						int shPid = Marshal.ReadInt32(shPidPtr);
+						int shPid = Marshal.ReadInt32(_sharedMem);
 
 						string outputString = Marshal.PtrToStringAnsi(sharedMemText);
 

@@ -27,9 +27,7 @@ namespace RobotStudio
 
 				if (!string.IsNullOrEmpty(baseUrl) && WebHelper.HasInternetConnectivity)
 				{
-					var updatesServerResult = await WebHelper.DownloadXmlDocument($"{baseUrl}/Product/Info/RobotStudio");
-
-					XDocument infoDoc = updatesServerResult;
+					XDocument infoDoc = await WebHelper.DownloadXmlDocument($"{baseUrl}/Product/Info/RobotStudio");
 					XElement productEl = infoDoc.Root.Element("Product");
 
 					if (productEl != null)
@@ -116,10 +114,10 @@ namespace RobotStudio
 				}
 			};
 
-			var cmdIgnore = new TaskDialogCommandLink("cmdRemind", MainResource.UpdateNotificationRemindLater);
-			cmdIgnore.Instruction = MainResource.UpdateNotificationRemindLaterDesc;
-			dlg.Controls.Add(cmdIgnore);
-			cmdIgnore.Click += (s, e) =>
+			var cmdRemind = new TaskDialogCommandLink("cmdRemind", MainResource.UpdateNotificationRemindLater);
+			cmdRemind.Instruction = MainResource.UpdateNotificationRemindLaterDesc;
+			dlg.Controls.Add(cmdRemind);
+			cmdRemind.Click += (s, e) =>
 			{
 				dlg.Close();
 			};
@@ -145,7 +143,7 @@ namespace RobotStudio
 			dlg.StandardButtons = TaskDialogStandardButtons.Cancel;
 			dlg.OwnerWindowHandle = UIEnvironment.MainWindow.Handle;
 
-			var diagResult = dlg.Show();
+			dlg.Show();
 			dlg.Dispose();
 		}
 	}
