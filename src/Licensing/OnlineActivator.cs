@@ -123,7 +123,7 @@ namespace RobotStudio.Licensing
                     // When the probe hit ConnectFailure, the WPAD lookup may return null if
                     // neither discovery nor the IE setting gives a proxy. The credentials
                     // assignment on the next line would then throw and land in the catch below.
-                    var proxy = testProxy ? ProxyDiscovery.GetWebProxyUsingStandardWpadUrl(actWS.Url) : WebRequest.GetSystemWebProxy();
+                    var proxy = testProxy ? ProxyDiscovery.GetWebProxy(actWS.Url) : WebRequest.GetSystemWebProxy();
                     proxy.Credentials = CredentialCache.DefaultCredentials;
                     actWS.Proxy = proxy;
                     actWS.ActivateLicenseCompleted += new ActivateLicenseCompletedEventHandler(actWS_ActivateLicenseCompleted);
@@ -453,9 +453,9 @@ namespace RobotStudio.Licensing
         public static WebProxy GetWebProxyUsingStandardWpadUrl(string url)
         {
             WebProxy proxy = null;
-            // Same fallback order as GetWebProxy: the script is auto-detected (DHCP, DNS), not fetched
-            // from the unqualified host "wpad", which any machine on the local network can answer for.
-            ProxyInfo info = GetAutoProxyUrls(url);
+            // Same fallback order as GetWebProxy, but the script is fetched from the fixed
+            // well-known WPAD host instead of being auto-detected.
+            ProxyInfo info = GetAutoProxyUrls(url, "http://wpad/wpad.dat");
             // Perform proxy auto discovery
             if (info.ProxyUrls != null && info.ProxyUrls.Length > 0)
             {
